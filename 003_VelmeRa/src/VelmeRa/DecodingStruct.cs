@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using VelmeRaCodec.VelmeRa.Contents.Data;
 
 namespace VelmeRa
 {
@@ -86,6 +87,30 @@ namespace VelmeRa
     /// </summary>
     public struct PenMoveDataFrame
     {
+        /// <summary>
+        /// 描画形式(Shape)の値: PF_TYPEの値
+        /// </summary>
+        public const byte ShapeFreehand = (byte)PF_TYPE.Free;
+        public const byte ShapeFreehandMarker = (byte)PF_TYPE.Marker;
+        public const byte ShapeStraight = (byte)PF_TYPE.Straight;
+        public const byte ShapeHighlight = (byte)PF_TYPE.Highlight;
+        public const byte ShapeDotted = (byte)PF_TYPE.Dotted;
+        public const byte ShapeDouble = (byte)PF_TYPE.Double;
+        public const byte ShapeWavy = (byte)PF_TYPE.Wavy;
+        public const byte ShapeRect = (byte)PF_TYPE.Rect;
+        public const byte ShapeCircle = (byte)PF_TYPE.Circle;
+        public const byte ShapeRectFill = (byte)PF_TYPE.RectFill;
+        public const byte ShapeCircleFill = (byte)PF_TYPE.CircleFill;
+        public const byte ShapeErase = (byte)PF_TYPE.Eraser;
+        public const byte ShapeEraseAll = (byte)PF_TYPE.ExsmallEraser;
+        public const byte ShapeRectErase = (byte)PF_TYPE.RectErase;
+        public const byte ShapeAllClear = (byte)PF_TYPE.EraseAll;
+
+        /// <summary>
+        /// ペンの状態(State)の書込中の値: PS_TYPEの値
+        /// </summary>
+        public const byte StateWrite = (byte)PS_TYPE.Press;
+
 
         /// <summary>
         /// 基本形

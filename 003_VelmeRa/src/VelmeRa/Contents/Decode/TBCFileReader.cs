@@ -170,7 +170,9 @@ namespace VelmeRa.Contents.Decode
         /// <param name="stream">対象ファイルストリーム</param>
         public void Read(Stream stream)
         {
+            this.RawStream = new MemoryStream();
             stream.CopyTo(RawStream);
+            RawStream.Position = 0;
             this.Length = RawStream.Length;
             ParsingFile();
         }
@@ -596,8 +598,8 @@ namespace VelmeRa.Contents.Decode
         private void ParsingHeader(BinaryReader reader)
         {
             //識別子の確認
-            var id_tb = new string(reader.ReadChars(Contents.TBCommons.TB_NAME.Length));
-            if (!id_tb.Equals(Contents.TBCommons.TB_NAME)) {
+            var id_tb = new string(reader.ReadChars(TBCommons.TB_NAME.Length));
+            if (!id_tb.Equals(TBCommons.TB_NAME)) {
                 throw new TBCReadException("Wrong System", 100);
             }
 

@@ -69,8 +69,8 @@ namespace VelmeRa.Contents.Decode
                                 case (int)BCE_TYPE.VC_PLAY:
                                     // The elapsed time is counted from the seek frame, not from
                                     // the earlier play frame.
-                                    var subtime = Math.Max(rectime - (int)operation.RecordTime, 0);
-                                    return (int)operation.PlayTime + subtime;
+                                    var seeksubtime = Math.Max(rectime - (int)operation.RecordTime, 0);
+                                    return (int)operation.PlayTime + seeksubtime;
                                 case (int)BCE_TYPE.VC_PAUSE:
                                 case (int)BCE_TYPE.VC_STOP:
                                     return (int)operation.PlayTime;

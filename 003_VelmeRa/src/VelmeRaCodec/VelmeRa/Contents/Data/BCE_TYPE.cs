@@ -3,7 +3,7 @@ namespace VelmeRaCodec.VelmeRa.Contents.Data;
 using System;
 
 /// <summary>
-/// These are codes, not free flags: VC_STOP is PLAY|PAUSE and IC_ENMOVE is STMOVE|MOVEING. Compare
+/// These are codes, not free flags: VC_STOP is PLAY|PAUSE and IC_ENMOVE is STMOVE|MOVEING, SC_BOTH is LEFT|TOP. Compare
 /// with ==, since HasFlag(VC_PLAY) is also true for VC_STOP.
 /// </summary>
 [Flags]
@@ -48,4 +48,19 @@ public enum BCE_TYPE : byte
     /// 画像転送終了
     /// </summary>
     IC_ENMOVE = 1 << 4 | 1 << 5,
+
+    /// <summary>
+    /// 横スクロール
+    /// </summary>
+    SC_LEFT = 1 << 6,
+
+    /// <summary>
+    /// 縦スクロール
+    /// </summary>
+    SC_TOP = 1 << 7,
+
+    /// <summary>
+    /// 縦横スクロール
+    /// </summary>
+    SC_BOTH = 1 << 6 | 1 << 7,
 }
