@@ -24,7 +24,7 @@ namespace VelmeRa.Tests
             public byte[] Audio = Mp3(4);
         }
 
-        public static byte[] Build(IList<Block> blocks, byte flag = 0, string pass = "", string admin = "", string period = "", byte[] final = null)
+        public static byte[] Build(IList<Block> blocks, byte flag = 0, string pass = "", string admin = "", string period = "", byte[] final = null, string links = null)
         {
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms, Sjis);
@@ -34,6 +34,7 @@ namespace VelmeRa.Tests
             w.Write(Shifted(admin));
             w.Write(Encoding.ASCII.GetBytes(period.PadRight(16, '\0')));
             if (final != null) Section(w, "pcg", final);
+            if (links != null) Section(w, "url", Sjis.GetBytes(links));
             var seq = new MemoryStream();
             var sw = new BinaryWriter(seq);
             foreach (var b in blocks)
@@ -50,6 +51,22 @@ namespace VelmeRa.Tests
                     w.Write(part.Length);
                     w.Write(part);
                 }
+            }
+            return ms.ToArray();
+        }
+
+        /// <summary>A .TBPK package: id, then each file's name and data, each behind its Int32 size.</summary>
+        public static byte[] Pack(params (string Name, byte[] Data)[] files)
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(Sjis.GetBytes(TBCommons.TB_NAME));
+            foreach (var f in files)
+            {
+                w.Write(Sjis.GetByteCount(f.Name));
+                w.Write(Sjis.GetBytes(f.Name));
+                w.Write(f.Data.Length);
+                w.Write(f.Data);
             }
             return ms.ToArray();
         }

@@ -266,7 +266,7 @@ namespace VelmeRa.Contents.Decode
         /// <summary>
         /// Throws InvalidDataException when the resolved part path is not inside workingPath.
         /// </summary>
-        private static string GetPartPath(string workingPath, string name)
+        internal static string GetPartPath(string workingPath, string name)
         {
             string partPath = Path.Combine(workingPath, name);
             // Trailing separators are trimmed and exactly one is re-added, so "C:\out\blk" and

@@ -576,7 +576,7 @@ namespace VelmeRa.Contents.Decode
         /// <summary>
         /// ファイルを解析し、コンテンツ情報を取得する
         /// </summary>
-        private void ParsingFile()
+        protected void ParsingFile()
         {
             using (var reader = new BinaryReader(this.RawStream, TBCCommons.TBC_ENCODE, true)) {
                 //ヘッダを解析
@@ -635,14 +635,21 @@ namespace VelmeRa.Contents.Decode
                         this.finalScreen = GetAreaFinalScreen(reader, datasize);
                     }
                     else {
-                        //読み飛ばし
-                        reader.ReadBytes(datasize);
+                        ParsingSection(reader, head_name, datasize);
                     }
                 } while (reader.PeekChar() > -1);
             }
             catch (Exception) {
                 throw new TBCReadException("Header Error", 200);
             }
+        }
+
+        /// <summary>
+        /// その他の区画を解析する(TBCでは読み飛ばし)
+        /// </summary>
+        protected virtual void ParsingSection(BinaryReader reader, string name, int datasize)
+        {
+            reader.ReadBytes(datasize);
         }
 
         /// <summary>
@@ -750,22 +757,7 @@ namespace VelmeRa.Contents.Decode
                                 while (!streader.EndOfStream) {
                                     blockdata.Add(streader.ReadLine());
                                 }
-                                var seq = new FileSequence() {
-                                    Number = Int32.Parse(blockdata[0]),
-                                    BackgroundName = blockdata[1],
-                                    ControlName = blockdata[2],
-                                    DrawingName = blockdata[3],
-                                    AudioName = blockdata[4],
-                                    DisplaySize = GetDisplaySize(blockdata[5]),
-                                    ShowTime = Int32.Parse(blockdata[6]),
-                                    Type = (BlockCategory)Byte.Parse(blockdata[7]),
-                                    ChapterName = blockdata[8],
-                                    LinkName = blockdata[9],
-                                    LinkAddress = blockdata[10],
-                                    AnswerRects = GetAnswerRects(blockdata[11]),
-                                    AnswerGroups = GetAnswerGroups(blockdata[12])
-                                };
-                                sequenceList.Add(seq);
+                                sequenceList.Add(GetSequence(blockdata));
                             }
                         }
                     } while (binreader.PeekChar() > -1);
@@ -773,6 +765,30 @@ namespace VelmeRa.Contents.Decode
                     return sequenceList;
                 }
             }
+        }
+
+        /// <summary>
+        /// 構成区画のブロック情報を取得する
+        /// </summary>
+        /// <param name="blockdata"></param>
+        /// <returns></returns>
+        protected virtual FileSequence GetSequence(IList<string> blockdata)
+        {
+            return new FileSequence() {
+                Number = Int32.Parse(blockdata[0]),
+                BackgroundName = blockdata[1],
+                ControlName = blockdata[2],
+                DrawingName = blockdata[3],
+                AudioName = blockdata[4],
+                DisplaySize = GetDisplaySize(blockdata[5]),
+                ShowTime = Int32.Parse(blockdata[6]),
+                Type = (BlockCategory)Byte.Parse(blockdata[7]),
+                ChapterName = blockdata[8],
+                LinkName = blockdata[9],
+                LinkAddress = blockdata[10],
+                AnswerRects = GetAnswerRects(blockdata[11]),
+                AnswerGroups = GetAnswerGroups(blockdata[12])
+            };
         }
 
         /// <summary>
@@ -877,7 +893,7 @@ namespace VelmeRa.Contents.Decode
         /// </summary>
         /// <param name="reader"></param>
         /// <param name="size"></param>
-        private static void CheckDataSize(BinaryReader reader, int size)
+        internal static void CheckDataSize(BinaryReader reader, int size)
         {
             if (size < 0 || size > reader.BaseStream.Length - reader.BaseStream.Position) {
                 throw new InvalidDataException("Invalid data size");
