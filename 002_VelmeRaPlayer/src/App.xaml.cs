@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Threading;
 using VelmeRa.Decode;
 using VelmeRa.Data;
+using VelmeRa.Object;
 using Microsoft.Win32;
 using VelmeRaPlayer.Model;
 using VelmeRaPlayer.View;
@@ -182,7 +183,7 @@ namespace VelmeRaPlayer
             try
             {
                 //Package
-                if (VelmeRaFileReader.FileIdentify(argpath) == VelmeRaTypes.VelmeRaPackageType)
+                if (VelmeRaFileReader.FileIdentify(argpath) == TBOCategory.Package)
                 {
                     var folder = tbpFileManager.UnpackSave_Dialog("");
                     if (string.IsNullOrEmpty(folder))

@@ -4,17 +4,9 @@ using System.IO;
 namespace VelmeRaPlayer.Model
 {
     /// <summary>
-    /// アップデートのチェック状態
-    /// </summary>
-    public enum Progress
-    {
-        None, Connecting, Request, Complete
-    }
-
-    /// <summary>
     /// アップデートのチェック
     /// </summary>
-    class UpdateCommons
+    partial class UpdateCommons
     {
         /// <summary>
         /// アップデートログファイル名

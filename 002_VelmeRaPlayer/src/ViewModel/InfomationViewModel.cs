@@ -106,13 +106,13 @@ namespace VelmeRaPlayer.ViewModel
             }
 
             // ファイル名
-            InfoTitle = Path.GetFileName(tbfile.ReadPath);
+            InfoTitle = Path.GetFileName(tbfile.FilePath);
 
             // ファイルサイズ
             InfoSize = (tbfile.Length / 1024f).ToString("N2") + " KB";
             
             // 演示時間
-            var durationtimes = tbfile.DurationTimes;
+            var durationtimes = tbfile.GetDuration();
             if (durationtimes == null)
             {
                 // Falls back to a resource string; if the key is not found this gives null and the
@@ -154,45 +154,45 @@ namespace VelmeRaPlayer.ViewModel
             InfoNumber = tbfile.BlockCount.ToString() + pausenumber;
 
             // パスワード保護機能
-            if (tbfile.PasswordProtected)
+            if (tbfile.IsPassword)
             {
                 // The flags only ever turn visible here; one left visible by an earlier load is
                 // never hidden again on the same instance.
                 FuncPassVisible = Visibility.Visible;
             }
             // 有効期限機能
-            if (tbfile.ValidityPeriod)
+            if (tbfile.IsPeriod)
             {
                 FuncPeriodVisible = Visibility.Visible;
             }
             // ファイル情報開示機能
-            if (tbfile.ChapterInformation)
+            if (tbfile.IsChapter)
             {
                 FuncChapVisible = Visibility.Visible;
             }
             // ビューア会員限定機能
-            if (tbfile.MembersOnly)
+            if (tbfile.IsMemberOnly)
             {
                 FuncMemVisible = Visibility.Visible;
             }
             // 最終画像表示機能
-            if (tbfile.EndScreen)
+            if (tbfile.IsFinalScreen)
             {
                 FuncLastVisible = Visibility.Visible;
             }
             // 参考情報表示機能
-            if (tbfile.ReferencedData && tbfile.GetReferencedData() != null)
+            if (tbfile.IsReferURL && tbfile.GetReferencedData() != null)
             {
                 // The flag alone is not enough; the reference data must also be present.
                 FuncReferVisible = Visibility.Visible;
             }
             // 演示速度指定機能
-            if (tbfile.SpeedPlayback)
+            if (tbfile.IsSpeedPlay)
             {
                 FuncSpeedVisible = Visibility.Visible;
             }
             // 連続演示機能
-            if (tbfile.LoopPlayback)
+            if (tbfile.IsLoopPlay)
             {
                 FuncPlayVisible = Visibility.Visible;
             }

@@ -25,6 +25,7 @@ using VelmeRa;
 using VelmeRa.Contents;
 using VelmeRa.Contents.Decode;
 using VelmeRa.Data;
+using VelmeRa.Object;
 using VelmeRa.Decode;
 using VelmeRaCodec.VelmeRa.Contents.Data;
 
@@ -582,11 +583,11 @@ namespace VelmeRaPlayer.ViewModel
             }
         }
 
-        private ChapterSequence[] _chapterlist;
+        private ChapterData[] _chapterlist;
         /// <summary>
         /// チャプター先頭ブロック番号・チャプター名を取得・設定する
         /// </summary>
-        public ChapterSequence[] ChapterList
+        public ChapterData[] ChapterList
         {
             get { return _chapterlist; }
             set
@@ -1134,7 +1135,7 @@ namespace VelmeRaPlayer.ViewModel
         /// VelmeRaFileReaderクラスのGetResourcesメソッドで取得した
         /// 描画データ全体配列から該当ブロック番号のみのデータ配列を作成して描画を行うためのクラス
         /// </summary>
-        private VelmeRaDrawReproducer tb_Draw;
+        private TBCDrawer tb_Draw;
         /// <summary>
         /// 再生要求の再生状態
         /// </summary>
@@ -1807,7 +1808,6 @@ namespace VelmeRaPlayer.ViewModel
             }
             if (tb_Draw != null)
             {
-                tb_Draw.Dispose();
                 tb_Draw = null;
             }
             if (tb_File != null)
@@ -1908,16 +1908,16 @@ namespace VelmeRaPlayer.ViewModel
             try
             {
                 bool result;
-                if (TBCFileReader.GetCategory(openpath) == FileCategory.TBO)
+                if (TBCFileReader.GetCategory(openpath) == FileCategory.None)
                 {
                     VelmeRaFileReader tbReader = new VelmeRaFileReader();
-                    VelmeRaTypes fileType = VelmeRaFileReader.FileIdentify(openpath);
-                    if (fileType >= 0 && fileType < VelmeRaTypes.TB_PACK)
+                    TBOCategory fileType = VelmeRaFileReader.FileIdentify(openpath);
+                    if (fileType >= 0 && fileType < TBOCategory.Package)
                     {
                         tbReader.Read(openpath, true);
                         if (result = SpecificTypeCheck(tbReader))
                         {
-                            MainTitle = Path.GetFileNameWithoutExtension(tbReader.ReadPath) + period;
+                            MainTitle = Path.GetFileNameWithoutExtension(tbReader.FilePath) + period;
                             if (tb_File != null || tbcFReader != null)
                             {
                                 Cleanup();
@@ -1932,7 +1932,7 @@ namespace VelmeRaPlayer.ViewModel
                             MainTitle = Application.Current.TryFindResource("title") as string;
                         }
                     }
-                    else if (fileType == VelmeRaTypes.TB_PACK)
+                    else if (fileType == TBOCategory.Package)
                     {
                         string savedir = tbpFileManager.UnpackSave_Dialog(string.Empty);
                         if (string.IsNullOrEmpty(savedir))
@@ -2007,7 +2007,7 @@ namespace VelmeRaPlayer.ViewModel
         private bool SpecificTypeCheck(VelmeRaFileReader tbProv)
         {
             // メンバーのみの確認
-            if (tbProv.MembersOnly)
+            if (tbProv.IsMemberOnly)
             {
                 if (!IsSupervisor)
                 {
@@ -2017,9 +2017,10 @@ namespace VelmeRaPlayer.ViewModel
             }
             // 有効期限
             period = string.Empty;
-            if (tbProv.ValidityPeriod)
+            if (tbProv.IsPeriod)
             {
-                DateTime[] vPeriod = tbProv.GetValidityPeriod();
+                Tuple<DateTime, DateTime> viewable = tbProv.GetViewablePeriod();
+                DateTime[] vPeriod = { viewable.Item1, viewable.Item2 };
                 if (!IsSupervisor)
                 {
                     if (vPeriod[0].Date.CompareTo(DateTime.Today) > 0)
@@ -2033,9 +2034,9 @@ namespace VelmeRaPlayer.ViewModel
                         tbpMessage.ShowWarning(Application.Current.TryFindResource("dpafter") as string, string.Empty);
                         try
                         {
-                            if (File.Exists(tbProv.ReadPath))
+                            if (File.Exists(tbProv.FilePath))
                             {
-                                File.Delete(tbProv.ReadPath);
+                                File.Delete(tbProv.FilePath);
                             }
                         }
                         catch (Exception) { }
@@ -2045,7 +2046,7 @@ namespace VelmeRaPlayer.ViewModel
                 period = string.Format("＜{0} ～ {1}＞", vPeriod[0].ToString("D"), vPeriod[1].ToString("D"));
             }
             // パスワード
-            if (tbProv.PasswordProtected)
+            if (tbProv.IsPassword)
             {
                 string pass = tbProv.GetPasswords();
                 if (!IsSupervisor)
@@ -2066,7 +2067,7 @@ namespace VelmeRaPlayer.ViewModel
                 }
             }
             // チャプター
-            if (tbProv.ChapterInformation)
+            if (tbProv.IsChapter)
             {
                 ChapterList = tbProv.GetChapters(true);
                 ChapterIndex = 0;
@@ -2076,8 +2077,8 @@ namespace VelmeRaPlayer.ViewModel
             {
                 ChapterVisible = Visibility.Collapsed;
             }
-            LoopONOFF = tbProv.LoopPlayback;
-            if (tbProv.SpeedPlayback)
+            LoopONOFF = tbProv.IsLoopPlay;
+            if (tbProv.IsSpeedPlay)
             {
                 PlaySpeed = 2d;
             }
@@ -2139,10 +2140,10 @@ namespace VelmeRaPlayer.ViewModel
             if (tbProv.IsChapter)
             {
                 IList<ChapterData> chapters = tbProv.GetChapter();
-                List<ChapterSequence> csList = new List<ChapterSequence> { new ChapterSequence(0, "-Chapter-") };
+                List<ChapterData> csList = new List<ChapterData> { new ChapterData(0, "-Chapter-") };
                 foreach (ChapterData cD in chapters)
                 {
-                    csList.Add(new ChapterSequence(cD.Number, cD.Name));
+                    csList.Add(new ChapterData(cD.Number, cD.Name));
                 }
                 ChapterList = csList.ToArray();
                 ChapterIndex = 0;
@@ -2166,7 +2167,7 @@ namespace VelmeRaPlayer.ViewModel
         /// <param name="tbProv"></param>
         private void GetTotalTime(VelmeRaFileReader tbProv)
         {
-            if (tbProv.DurationTimes == null)
+            if (tbProv.GetDuration() == null)
             {
                 getCounter = 0;
                 DispatcherTimer getTimer = new DispatcherTimer();
@@ -2176,7 +2177,7 @@ namespace VelmeRaPlayer.ViewModel
             }
             else
             {
-                tb_PlayTimes = tbProv.DurationTimes;
+                tb_PlayTimes = tbProv.GetDuration().ToArray();
                 TotalTime = tb_PlayTimes.Aggregate((t1, t2) => t1.Add(t2)).ToString("hh\\:mm\\:ss");
             }
         }
@@ -2189,9 +2190,9 @@ namespace VelmeRaPlayer.ViewModel
         private void getTimer_Tick(object sender, EventArgs e)
         {
             DispatcherTimer getTimer = sender as DispatcherTimer;
-            if (tb_File.DurationTimes != null)
+            if (tb_File.GetDuration() != null)
             {
-                tb_PlayTimes = tb_File.DurationTimes;
+                tb_PlayTimes = tb_File.GetDuration().ToArray();
                 TotalTime = tb_PlayTimes.Aggregate((t1, t2) => t1.Add(t2)).ToString("hh\\:mm\\:ss");
                 getTimer.Stop();
             }
@@ -2389,9 +2390,9 @@ namespace VelmeRaPlayer.ViewModel
                     bitmap.Freeze();
 
                     // 描画データを読み込むための配列
-                    PenMoveData[] drawResources = tb_File.GetDrawingResource(tbp_Plynum);
-                    int numPoints = drawResources.Length;
-                    VelmeRaDrawReproducer tbsvDrawer = new VelmeRaDrawReproducer(drawResources,
+                    IList<PenMoveDataFrame> drawResources = tb_File.GetDrawingResource(tbp_Plynum);
+                    int numPoints = drawResources.Count;
+                    TBCDrawer tbsvDrawer = new TBCDrawer(drawResources,
                                                                              new Drawing.Size(
                                                                                       bitmap.PixelWidth, bitmap.PixelHeight
                                                                                               ));
@@ -2404,7 +2405,7 @@ namespace VelmeRaPlayer.ViewModel
 
                     DrawableBitmap drawTemp = new DrawableBitmap(bitmap.PixelWidth,
                                                                  bitmap.PixelHeight,
-                                                                 VelmeRaDrawReproducer.DPI_DEFAULT, false);
+                                                                 TBCDrawer.DPI_DEFAULT, false);
                     for (int i = 0; i < max; i++)
                     {
                         RenderTargetBitmap RTBmp = new RenderTargetBitmap((int)scaleRect.Width,
@@ -2412,7 +2413,7 @@ namespace VelmeRaPlayer.ViewModel
                                                                           96, 96, PixelFormats.Pbgra32);
                         int num1 = i * interval;
                         int num2 = num1 + interval;
-                        tbsvDrawer.DrawingRange(drawTemp, null, null, new[] { num1, num2 }, true);
+                        tbsvDrawer.DrawRange(drawTemp, null, null, num1, num2);
                         // ビットマップにシークプレビューを結合する
                         DrawingVisual drawingVisual = new DrawingVisual();
                         using (DrawingContext drawingContext = drawingVisual.RenderOpen())
@@ -2621,7 +2622,7 @@ namespace VelmeRaPlayer.ViewModel
 
                 if (tbpPlayType == PlayType.TBO)
                 {
-                    if (tb_File.ReferencedData)
+                    if (tb_File.IsReferURL)
                     {
                         URLVisible = Visibility.Visible;
                     }
@@ -2644,7 +2645,7 @@ namespace VelmeRaPlayer.ViewModel
             switch (tbpPlayType)
             {
                 case PlayType.TBO:
-                    MemoryStream bgres = tb_File.GetBackgroundResource(num);
+                    Stream bgres = tb_File.GetBackgroundResource(num);
                     BackImage = ImageExchanger.GetImageFileIgnoreDPI(bgres);
                     bgres.Dispose();
                     bgres = null;
@@ -2677,7 +2678,7 @@ namespace VelmeRaPlayer.ViewModel
                         BackgroundMedia.Source = new Uri(tempPath);
 
                         DisplaySize = Size.Empty;
-                        float dpi = VelmeRaDrawReproducer.DPI_DEFAULT;
+                        float dpi = TBCDrawer.DPI_DEFAULT;
                         if (dispSize.IsEmpty)
                         {
                             BackImage = null;
@@ -2827,12 +2828,12 @@ namespace VelmeRaPlayer.ViewModel
                 case PlayType.TBO:
                     if (win8Later)
                     {
-                        string playExt = tb_File.BlockSequences[num].SoundName;
+                        string playExt = tb_File.GetResourceName(num).Audio;
                         if (string.IsNullOrEmpty(playExt))
                         {
                             playExt = "tbo.mp3";
                         }
-                        tbp_MFPlayer.LoadMedia(tb_File.GetSoundStreamResource(num), playExt);
+                        tbp_MFPlayer.LoadMedia(tb_File.GetAudioResource(num), playExt);
                     }
                     else
                     {
@@ -2880,11 +2881,11 @@ namespace VelmeRaPlayer.ViewModel
                 case PlayType.TBO:
                     if (tb_Draw == null)
                     {
-                        tb_Draw = new VelmeRaDrawReproducer(tb_File.GetDrawingResource(num), dwSize);
+                        tb_Draw = new TBCDrawer(tb_File.GetDrawingResource(num), dwSize);
                     }
                     else
                     {
-                        tb_Draw.ResettingDrawData(tb_File.GetDrawingResource(num), dwSize);
+                        tb_Draw = new TBCDrawer(tb_File.GetDrawingResource(num), dwSize);
                     }
                     break;
 
@@ -2911,9 +2912,9 @@ namespace VelmeRaPlayer.ViewModel
         }
         private void DrawSetup(System.Drawing.Size dwsize)
         {
-            tbp_ActRTBmp = new DrawableBitmap(dwsize.Width, dwsize.Height, VelmeRaDrawReproducer.DPI_DEFAULT, false);
-            tbp_PenRTBmp = new DrawableBitmap(dwsize.Width, dwsize.Height, VelmeRaDrawReproducer.DPI_DEFAULT, false);
-            tbp_AuxRTBmp = new DrawableBitmap(dwsize.Width, dwsize.Height, VelmeRaDrawReproducer.DPI_DEFAULT, false);
+            tbp_ActRTBmp = new DrawableBitmap(dwsize.Width, dwsize.Height, TBCDrawer.DPI_DEFAULT, false);
+            tbp_PenRTBmp = new DrawableBitmap(dwsize.Width, dwsize.Height, TBCDrawer.DPI_DEFAULT, false);
+            tbp_AuxRTBmp = new DrawableBitmap(dwsize.Width, dwsize.Height, TBCDrawer.DPI_DEFAULT, false);
             DrawImage = tbp_ActRTBmp.DrawingBitmap;
             AuxImage = tbp_AuxRTBmp.DrawingBitmap;
             PenImage = tbp_PenRTBmp.DrawingBitmap;
@@ -2948,8 +2949,8 @@ namespace VelmeRaPlayer.ViewModel
                     switch (tbpPlayType)
                     {
                         case PlayType.TBO:
-                            tb_Draw.DrawingRangeMilli(tbp_ActRTBmp, tbp_PenRTBmp, tbp_AuxRTBmp,
-                                                 new[] { tbp_DwStart, tbp_DwEnd }, !tbp_Seek);
+                            tb_Draw.DrawRangeMilli(tbp_ActRTBmp, tbp_AuxRTBmp, tbp_PenRTBmp,
+                                                 tbp_DwStart, tbp_DwEnd);
                             break;
 
                         case PlayType.TBC:
@@ -3006,7 +3007,7 @@ namespace VelmeRaPlayer.ViewModel
         /// <param name="hwnd"></param>
         public object FileProperty(HwndSource hwnd)
         {
-            if (tb_File != null && !string.IsNullOrEmpty(tb_File.ReadPath))
+            if (tb_File != null && !string.IsNullOrEmpty(tb_File.FilePath))
             {
                 return tb_File;
             }
@@ -3159,7 +3160,7 @@ namespace VelmeRaPlayer.ViewModel
                 case PlayType.TBC:
                     SeekViewClear();
                     BlockCategory category = tbcFReader.GetBlockCategory(tbp_Plynum);
-                    if (category != BlockCategory.NONE && (category & BlockCategory.WEBLINK) == BlockCategory.WEBLINK)
+                    if (category != BlockCategory.None && (category & BlockCategory.Link) == BlockCategory.Link)
                     {
                         Tuple<string, string> wldata = tbcFReader.GetLinkData(tbp_Plynum);
                         LinkName = wldata.Item1;
@@ -3213,7 +3214,7 @@ namespace VelmeRaPlayer.ViewModel
 
                 case PlayType.TBC:
                     BlockCategory category = tbcFReader.GetBlockCategory(tbp_Plynum);
-                    if (category != BlockCategory.NONE && (category & BlockCategory.ANSWERS) == BlockCategory.ANSWERS)
+                    if (category != BlockCategory.None && (category & BlockCategory.Test) == BlockCategory.Test)
                     {
                         Tuple<IList<Rect>, IList<IList<int>>> ansAreas = tbcFReader.GetAnswerData(tbp_Plynum);
                         IList<Rect> rectList = ansAreas.Item1;
@@ -3224,7 +3225,7 @@ namespace VelmeRaPlayer.ViewModel
                         }
                         return;
                     }
-                    if (category != BlockCategory.NONE && (category & BlockCategory.PAUSE) == BlockCategory.PAUSE)
+                    if (category != BlockCategory.None && (category & BlockCategory.Pause) == BlockCategory.Pause)
                     {
                         return;
                     }
@@ -3289,7 +3290,7 @@ namespace VelmeRaPlayer.ViewModel
                 case PlayType.TBC:
                     SeekViewClear();
                     BlockCategory category = tbcFReader.GetBlockCategory(tbp_Plynum);
-                    if (category != BlockCategory.NONE && (category & BlockCategory.WEBLINK) == BlockCategory.WEBLINK)
+                    if (category != BlockCategory.None && (category & BlockCategory.Link) == BlockCategory.Link)
                     {
                         Tuple<string, string> wldata = tbcFReader.GetLinkData(tbp_Plynum);
                         LinkName = wldata.Item1;
@@ -3347,7 +3348,7 @@ namespace VelmeRaPlayer.ViewModel
 
                 case PlayType.TBC:
                     BlockCategory category = tbcFReader.GetBlockCategory(tbp_Plynum);
-                    if (category != BlockCategory.NONE && (category & BlockCategory.ANSWERS) == BlockCategory.ANSWERS)
+                    if (category != BlockCategory.None && (category & BlockCategory.Test) == BlockCategory.Test)
                     {
                         // 解答ブロックの場合は一時停止し、解答の配置情報を表示する
                         SetPause();
@@ -3360,7 +3361,7 @@ namespace VelmeRaPlayer.ViewModel
                         }
                         return;
                     }
-                    if (category != BlockCategory.NONE && (category & BlockCategory.PAUSE) == BlockCategory.PAUSE)
+                    if (category != BlockCategory.None && (category & BlockCategory.Pause) == BlockCategory.Pause)
                     {
                         // ポーズブロックの場合は一時停止する
                         SetPause();
@@ -3558,13 +3559,13 @@ namespace VelmeRaPlayer.ViewModel
             {
                 switch (tbcOperator.LastPlayState)
                 {
-                    case BCE_TYPE.PLAYBACK:
+                    case BCE_TYPE.VC_PLAY:
                         BackgroundMedia.Play();
                         break;
-                    case BCE_TYPE.PAUSE:
+                    case BCE_TYPE.VC_PAUSE:
                         BackgroundMedia.Pause();
                         break;
-                    case BCE_TYPE.STOP:
+                    case BCE_TYPE.VC_STOP:
                         BackgroundMedia.Stop();
                         break;
                     default:
@@ -3651,7 +3652,7 @@ namespace VelmeRaPlayer.ViewModel
             if (tbpPlayType == PlayType.TBC)
             {
                 BlockCategory category = tbcFReader.GetBlockCategory(tbp_Plynum);
-                if (category != BlockCategory.NONE && (category & BlockCategory.ANSWER_RESULT) == BlockCategory.ANSWER_RESULT)
+                if (category != BlockCategory.None && (category & BlockCategory.Answer) == BlockCategory.Answer)
                 {
                     if (answerBlkList.Count > 0)
                     {
@@ -3669,7 +3670,7 @@ namespace VelmeRaPlayer.ViewModel
                 else
                 {
                     category = tbcFReader.GetBlockCategory(num);
-                    if (category != BlockCategory.NONE && (category & BlockCategory.ANSWER_RESULT) == BlockCategory.ANSWER_RESULT)
+                    if (category != BlockCategory.None && (category & BlockCategory.Answer) == BlockCategory.Answer)
                     {
                         num = GetPreviousOtherAnswerNum(num);
                     }
@@ -3685,7 +3686,7 @@ namespace VelmeRaPlayer.ViewModel
             do
             {
                 BlockCategory category = tbcFReader.GetBlockCategory(tmp);
-                if (category == BlockCategory.NONE || (category & BlockCategory.ANSWER_RESULT) != BlockCategory.ANSWER_RESULT)
+                if (category == BlockCategory.None || (category & BlockCategory.Answer) != BlockCategory.Answer)
                 {
                     break;
                 }
@@ -3709,12 +3710,12 @@ namespace VelmeRaPlayer.ViewModel
             if (tbpPlayType == PlayType.TBC)
             {
                 BlockCategory category = tbcFReader.GetBlockCategory(tbp_Plynum);
-                if (category != BlockCategory.NONE && (category & BlockCategory.ANSWERS) == BlockCategory.ANSWERS)
+                if (category != BlockCategory.None && (category & BlockCategory.Test) == BlockCategory.Test)
                 {
                     ResultText = Application.Current.TryFindResource("misbtest") as string;
                     return;
                 }
-                if (category != BlockCategory.NONE && (category & BlockCategory.ANSWER_RESULT) == BlockCategory.ANSWER_RESULT)
+                if (category != BlockCategory.None && (category & BlockCategory.Answer) == BlockCategory.Answer)
                 {
                     if (answerBlkList.Count > 0)
                     {
@@ -3740,7 +3741,7 @@ namespace VelmeRaPlayer.ViewModel
             do
             {
                 BlockCategory category = tbcFReader.GetBlockCategory(tmp);
-                if (category == BlockCategory.NONE || (category & BlockCategory.ANSWER_RESULT) != BlockCategory.ANSWER_RESULT)
+                if (category == BlockCategory.None || (category & BlockCategory.Answer) != BlockCategory.Answer)
                 {
                     break;
                 }
@@ -3970,7 +3971,7 @@ namespace VelmeRaPlayer.ViewModel
                                 layers.Add(graffiti);
                             }
                             BitmapSource merged = tbpFileManager.BitmapMerge(BackImage.PixelWidth, BackImage.PixelHeight,
-                                                                             VelmeRaDrawReproducer.DPI_DEFAULT, layers.ToArray());
+                                                                             TBCDrawer.DPI_DEFAULT, layers.ToArray());
                             result = tbpFileManager.OutputImageFile(savepath, merged);
                         }
                         break;
@@ -4289,13 +4290,13 @@ namespace VelmeRaPlayer.ViewModel
             switch (tbpPlayType)
             {
                 case PlayType.TBO:
-                    if (tb_File == null || string.IsNullOrEmpty(tb_File.ReadPath))
+                    if (tb_File == null || string.IsNullOrEmpty(tb_File.FilePath))
                     {
                         return;
                     }
 
-                    string tbDir = Path.GetDirectoryName(tb_File.ReadPath);
-                    string tbNam = Path.GetFileNameWithoutExtension(tb_File.ReadPath);
+                    string tbDir = Path.GetDirectoryName(tb_File.FilePath);
+                    string tbNam = Path.GetFileNameWithoutExtension(tb_File.FilePath);
                     string tbdpath = tbpFileManager.UnpackSave_Dialog(tbDir);
                     if (string.IsNullOrEmpty(tbdpath))
                     {

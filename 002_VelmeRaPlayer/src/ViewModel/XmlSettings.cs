@@ -18,7 +18,7 @@ namespace VelmeRaPlayer.ViewModel
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        public XmlSettings(tbpArgs args = null)
+        public XmlSettings(tbpArgs args = default)
         {
             try
             {

@@ -17,6 +17,11 @@ namespace VelmeRa.Contents.Decode
     public class TBCDrawer
     {
         #region TBCDrawer_Fields
+        /// <summary>
+        /// 描画レイヤー(DrawableBitmap)の既定dpi
+        /// </summary>
+        public const float DPI_DEFAULT = 96f;
+
         private Bitmap cursorImage;
         private int lastPosition = 0;
         #endregion
