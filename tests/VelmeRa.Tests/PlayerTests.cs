@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using VelmeRaPlayer.Model;
+using VelmeRaPlayer.ViewModel;
+using Xunit;
+
+namespace VelmeRa.Tests
+{
+    public class PlayerTests
+    {
+        [Fact]
+        public void StartArgumentsGiveFlagsAndFileToOpen()
+        {
+            var lesson = Path.Combine(TbcFile.TempDir(), "lesson.TBO");
+            File.WriteAllBytes(lesson, new byte[1]);
+
+            var args = tbpArgsIdentify.GetArgsIdentify(new[] { "-force", "-fit", "-Preview", lesson, "missing.TBO" });
+
+            Assert.True(args.Force && args.BackgroundFit);
+            Assert.False(args.SeekPreview || args.UncheckUpdate);
+            Assert.Equal(lesson, args.StartupPath);
+        }
+
+        [Fact]
+        public void SettingsFileIsCreatedAndForcedArgumentsRewriteIt()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TbcFile.TempDir());
+
+            var first = new XmlSettings(new tbpArgs { BackgroundFit = true, UncheckUpdate = true });
+            Assert.Equal("True", first.GetSetting("View", "BGFit"));
+            Assert.Equal("False", first.GetSetting("Main", "Update"));
+            first.SetSetting("Main", "Volume", "40");
+            Assert.Equal("7", first.GetSetting("Mouse", "Extra", "7"));
+            first.SettingsSave();
+
+            var kept = new XmlSettings(new tbpArgs { SeekPreview = true });
+            Assert.Equal("40", kept.GetSetting("Main", "Volume"));
+            Assert.Equal("7", kept.GetSetting("Mouse", "Extra"));
+            Assert.Equal("False", kept.GetSetting("View", "Seek"));
+
+            var forced = new XmlSettings(new tbpArgs { Force = true, SeekPreview = true });
+            Assert.Equal("True", forced.GetSetting("View", "Seek"));
+            Assert.Equal("True", new XmlSettings().GetSetting("Main", "Update"));
+        }
+    }
+}
