@@ -34,6 +34,7 @@ namespace VelmeRaPlayer
         /// </summary>
         public App()
         {
+            DispatcherUnhandledException += Application_DispatcherUnhandledException;
             try
             {
                 CultureName = VelmeRaPlayer.Properties.Settings.Default.AppLng;

@@ -238,9 +238,7 @@ namespace VelmeRaPlayer.Model
 
         public static bool HelpFile_Show()
         {
-            // This looks for tbplay.chm next to the startup path, which is a different name from
-            // SettngCommons.TBP_HELP.
-            var fname = Path.Combine(System.Windows.Forms.Application.StartupPath, "tbplay.chm");
+            var fname = Path.Combine(System.Windows.Forms.Application.StartupPath, SettngCommons.TBP_HELP);
             if (File.Exists(fname))
             {
                 System.Windows.Forms.Help.ShowHelp(null, fname);

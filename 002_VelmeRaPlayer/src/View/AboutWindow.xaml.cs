@@ -16,7 +16,7 @@ namespace VelmeRaPlayer.View
 
         public static readonly DependencyProperty FileVersionInfoProperty =
             DependencyProperty.Register(
-                nameof(FileVersionInfo), typeof(FileVersionInfo), typeof(AboutWindow),
+                nameof(PlayerVersionInfo), typeof(FileVersionInfo), typeof(AboutWindow),
                 new UIPropertyMetadata(null));
 
         public FileVersionInfo PlayerVersionInfo

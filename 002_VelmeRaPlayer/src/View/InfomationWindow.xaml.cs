@@ -25,6 +25,7 @@ namespace VelmeRaPlayer.View
         /// </summary>
         public InfomationWindow(object _tbfile)
         {
+            this.DataContext = new ViewModel.InfomationViewModel();
             this.InitializeComponent();
 
             tbFile = null;;

@@ -16,7 +16,7 @@ namespace VelmeRaPlayer.View
 		/// <summary>メニューの表示状態.</summary>
 		public static readonly DependencyProperty MenuVisibleProperty = DependencyProperty.Register(
 			"MenuVisible", typeof(Visibility),
-			typeof(StatusBar), new FrameworkPropertyMetadata(Visibility.Visible));
+			typeof(MenuBar), new FrameworkPropertyMetadata(Visibility.Visible));
 
 		/// <summary>メニューの表示状態.</summary>
 		public Visibility MenuVisible { get { return (Visibility)GetValue(MenuVisibleProperty); } set { SetValue(MenuVisibleProperty, value); } }

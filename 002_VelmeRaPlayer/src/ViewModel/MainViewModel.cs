@@ -1513,7 +1513,7 @@ namespace VelmeRaPlayer.ViewModel
             tbp_settings = _settings;
             startUpdate = Convert.ToBoolean(tbp_settings.GetSetting("Main", "Update", true.ToString()));
             // 音量値の取得
-            PlayVolume = Convert.ToInt32(tbp_settings.GetSetting("Main", "Volume", PlayVolume.ToString()));
+            PlayVolume = Convert.ToDouble(tbp_settings.GetSetting("Main", "Volume", PlayVolume.ToString()));
             viewFit = Convert.ToBoolean(tbp_settings.GetSetting("View", "BGFit", false.ToString()));
             seekDisplay = Convert.ToBoolean(tbp_settings.GetSetting("View", "Seek", false.ToString()));
 
@@ -2237,7 +2237,7 @@ namespace VelmeRaPlayer.ViewModel
             {
                 for (int j = 1; j < urlGrid.RowDefinitions.Count - 1; j++)
                 {
-                    if (refURLs[hinum] != null && refURLs[hinum].Title != null && refURLs[hinum].Address != null)
+                    if (hinum < refURLs.Length && refURLs[hinum] != null && refURLs[hinum].Title != null && refURLs[hinum].Address != null)
                     {
                         double urlActualWidth = urlGrid.ColumnDefinitions[i].ActualWidth;
                         TextBlock refTB = new TextBlock();
@@ -3206,6 +3206,7 @@ namespace VelmeRaPlayer.ViewModel
                 case PlayType.TBO:
                     if (tb_File.CheckPauseBlock(tbp_Plynum))
                     {
+                        SetPause();
                         return;
                     }
 
@@ -3216,6 +3217,7 @@ namespace VelmeRaPlayer.ViewModel
                     BlockCategory category = tbcFReader.GetBlockCategory(tbp_Plynum);
                     if (category != BlockCategory.None && (category & BlockCategory.Test) == BlockCategory.Test)
                     {
+                        SetPause();
                         Tuple<IList<Rect>, IList<IList<int>>> ansAreas = tbcFReader.GetAnswerData(tbp_Plynum);
                         IList<Rect> rectList = ansAreas.Item1;
                         IList<IList<int>> numList = ansAreas.Item2;
@@ -3227,6 +3229,7 @@ namespace VelmeRaPlayer.ViewModel
                     }
                     if (category != BlockCategory.None && (category & BlockCategory.Pause) == BlockCategory.Pause)
                     {
+                        SetPause();
                         return;
                     }
                     rightNextBlockNum = tbcFReader.BlockCount;
