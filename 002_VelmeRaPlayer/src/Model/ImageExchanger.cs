@@ -238,7 +238,7 @@ namespace VelmeRaPlayer.Model
         {
             var imgsource = BitmapFrame.Create(stream);
             WriteableBitmap bmp = new WriteableBitmap(imgsource);
-            double reductionRatio = Math.Max(bmp.PixelWidth / width, bmp.PixelHeight / height);
+            double reductionRatio = Math.Max((double)bmp.PixelWidth / width, (double)bmp.PixelHeight / height);
             if (reductionRatio < 1) { reductionRatio = 1; }
             Rect thumbnailRect = new Rect(0, 0, bmp.PixelWidth / reductionRatio, bmp.PixelHeight / reductionRatio);
             //先頭に戻しておく

@@ -203,7 +203,7 @@ namespace VelmeRaPlayer.View
 
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            vm.CaptureArea(new Rect(Left, Top, this.Width, this.Height));
+            vm.CaptureArea(new Rect(Left, Top, this.ActualWidth, this.ActualHeight));
 
             vm.window_SizeChanged(sender, e);
         }
