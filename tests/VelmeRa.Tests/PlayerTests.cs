@@ -42,5 +42,19 @@ namespace VelmeRa.Tests
             Assert.Equal("True", forced.GetSetting("View", "Seek"));
             Assert.Equal("True", new XmlSettings().GetSetting("Main", "Update"));
         }
+
+        [Fact]
+        public void DownloadedUpdateFilesAreDeletedAtStart()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TbcFile.TempDir());
+            var downloaded = Path.Combine(TbcFile.TempDir(), "update.exe");
+            File.WriteAllText(downloaded, "");
+            SettingManager.PutAppRoming(UpdateCommons.UPDATE_LOG, downloaded);
+
+            PlayerUpdate.DeleteUpdateLog();
+
+            Assert.False(File.Exists(downloaded));
+            Assert.Null(SettingManager.GetAppRoming(UpdateCommons.UPDATE_LOG));
+        }
     }
 }
