@@ -23,5 +23,9 @@ namespace VelmeRaPlayer.View
 
 		#endregion
 
+		public MenuBar()
+		{
+			InitializeComponent();
+		}
 	}
 }
