@@ -253,7 +253,6 @@ namespace SharpDX.MediaFoundation
             }
             catch (Exception)
             {
-                Hold(false, 0d);
                 ReportUnsupported();
                 return;
             }

@@ -304,27 +304,10 @@ namespace VelmeRa.Decode
     [Serializable]
     public class TBOReadException : Exception
     {
-        public TBOReadException() { }
-
-        public TBOReadException(string message)
-            : base(message)
-        {
-        }
-
         public TBOReadException(string message, int code)
             : base(message)
         {
             this.HResult = code;
         }
-
-        public TBOReadException(string message, Exception inner)
-            : base(message, inner)
-        {
-        }
-
-        protected TBOReadException(
-            System.Runtime.Serialization.SerializationInfo info,
-            System.Runtime.Serialization.StreamingContext context)
-            : base(info, context) { }
     }
 }
