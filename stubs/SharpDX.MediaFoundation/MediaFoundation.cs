@@ -66,7 +66,7 @@ namespace SharpDX.MediaFoundation
     public class MediaEngine : IDisposable
     {
         /// <summary>Media Foundation's code for a source it cannot play.</summary>
-        private const int ErrorSourceNotSupported = 4;
+        internal const int ErrorSourceNotSupported = 4;
 
         /// <summary>How often a playing clock is checked for the end of the media, in milliseconds.</summary>
         private const int EndCheckInterval = 50;
@@ -209,11 +209,6 @@ namespace SharpDX.MediaFoundation
             Task.Run(() => events.PlaybackEvent?.Invoke(mediaEvent, 0, param2));
         }
 
-        internal void ReportUnsupported()
-        {
-            Raise(MediaEngineEvent.Error, ErrorSourceNotSupported);
-        }
-
         private void Rebase(double seconds)
         {
             position = seconds;
@@ -253,7 +248,7 @@ namespace SharpDX.MediaFoundation
             }
             catch (Exception)
             {
-                ReportUnsupported();
+                Raise(MediaEngineEvent.Error, ErrorSourceNotSupported);
                 return;
             }
             Hold(true, length);
