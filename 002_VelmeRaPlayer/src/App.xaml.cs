@@ -212,6 +212,7 @@ namespace VelmeRaPlayer
                     {
                         tbpMessage.ShowError((Current.TryFindResource("dpackng") as string), "");
                     }
+                    p.Dispose();
                     return true;
                 }
                 return false;
@@ -259,7 +260,8 @@ namespace VelmeRaPlayer
         {
             // The 32-bit registry view is read explicitly, so the check is the same for 32- and
             // 64-bit processes.
-            using (RegistryKey ndpKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full\\"))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full\\"))
             {
                 if (ndpKey == null || ndpKey.GetValue("Release") == null)
                 {

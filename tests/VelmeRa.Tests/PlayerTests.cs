@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading;
+using GartaNix.ViewModels;
 using VelmeRaPlayer.Model;
 using VelmeRaPlayer.ViewModel;
 using Xunit;
@@ -8,6 +10,17 @@ namespace VelmeRa.Tests
 {
     public class PlayerTests
     {
+        private class SlowStream : MemoryStream
+        {
+            public SlowStream(byte[] data) : base(data) { }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                Thread.Sleep(20);
+                return base.Read(buffer, offset, count);
+            }
+        }
+
         [Fact]
         public void StartArgumentsGiveFlagsAndFileToOpen()
         {
@@ -41,6 +54,27 @@ namespace VelmeRa.Tests
             var forced = new XmlSettings(new tbpArgs { Force = true, SeekPreview = true });
             Assert.Equal("True", forced.GetSetting("View", "Seek"));
             Assert.Equal("True", new XmlSettings().GetSetting("Main", "Update"));
+        }
+
+        [Fact]
+        public void SoundPlayerClosesEachStreamItLoaded()
+        {
+            using (var player = new MFPlayer())
+            {
+                int failed = 0;
+                player.MediaFailed += (s, e) => failed++;
+                // Closed while the engine still reads the stream.
+                player.LoadMedia(new SlowStream(TbcFile.Mp3(4)), "slow.mp3");
+                player.CloseMedia();
+                Thread.Sleep(1000);
+                Assert.False(player.HasAudio);
+                Assert.Equal(0, failed);
+
+                var first = new MemoryStream(TbcFile.Mp3(4));
+                player.LoadMedia(first, "first.mp3");
+                player.LoadMedia(new MemoryStream(TbcFile.Mp3(4)), "second.mp3");
+                Assert.False(first.CanRead);
+            }
         }
 
         [Fact]

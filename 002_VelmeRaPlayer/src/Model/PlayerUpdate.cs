@@ -141,7 +141,7 @@ namespace VelmeRaPlayer.Model
             //バージョン情報取得
             Version localVersion = new Version(FileVersionInfo.
                 GetVersionInfo(Path.Combine(App.ExePath, App.ExeFile)).FileVersion);
-            Version remoteVersion = new Version(latestVersion);
+            if (!Version.TryParse(latestVersion, out Version remoteVersion)) { return false; }
             //サーバー情報の方が大きければアップデート有り
             return localVersion < remoteVersion;
         }
@@ -184,7 +184,11 @@ namespace VelmeRaPlayer.Model
                 //バージョン情報取得
                 Version localVersion = new Version(FileVersionInfo.
                     GetVersionInfo(Path.Combine(App.ExePath, App.ExeFile)).FileVersion);
-                Version remoteVersion = new Version(latestVersion);
+                if (!Version.TryParse(latestVersion, out Version remoteVersion))
+                {
+                    UpdateProgress = Progress.Request;
+                    return false;
+                }
                 //サーバー情報の方が大きければアップデート有り
                 return localVersion < remoteVersion;
             })

@@ -196,7 +196,7 @@ namespace VelmeRaPlayer.Model
             if (File.Exists(Path.Combine(path, cultureName + ".xaml")))
             {
                 // The caller owns the returned stream.
-                return new FileStream(Path.Combine(path, cultureName + ".xaml"), FileMode.Open);
+                return new FileStream(Path.Combine(path, cultureName + ".xaml"), FileMode.Open, FileAccess.Read);
             }
             return null;
         }
@@ -243,10 +243,9 @@ namespace VelmeRaPlayer.Model
             }
 
             // カルチャに応じたリソースを追加する
-            var languageStream = GetLanguage(culname);
+            using (var languageStream = GetLanguage(culname))
             if (languageStream != null)
             {
-                // The stream is not disposed here, so the file handle stays open after loading.
                 var resouce = (ResourceDictionary)XamlReader.Load(languageStream);
                 appresouces.MergedDictionaries.Add(resouce);
             }

@@ -74,7 +74,7 @@ namespace VelmeRaPlayer.Model
             {
                 // FileMode.Open with default sharing fails if another process holds the file for
                 // writing; that failure returns null.
-                using (var fs = new FileStream(path, FileMode.Open))
+                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     // Reads without a byte order mark, matching what WriteLinesFile writes.
                     using (var reader = new StreamReader(fs, new UTF8Encoding(false)))

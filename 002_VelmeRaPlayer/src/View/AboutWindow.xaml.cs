@@ -35,15 +35,15 @@ namespace VelmeRaPlayer.View
         {
             this.InitializeComponent();
 
-            // Bindings in the XAML resolve against this window's own properties, such as
-            // PlayerVersionInfo and SystemVersion.
-            this.DataContext = this;
-
             // アセンブリ読込み
             PlayerVersionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
             // SystemVersion raises no change notification, so it is set here, before the bindings
             // first read it. A later assignment would not refresh the Version line.
             SystemVersion = PlayerVersionInfo.FileVersion;
+
+            // Bindings in the XAML resolve against this window's own properties, such as
+            // PlayerVersionInfo and SystemVersion.
+            this.DataContext = this;
         }
 
         private void okButton_Click(object sender, RoutedEventArgs e)

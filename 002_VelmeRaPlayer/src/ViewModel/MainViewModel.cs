@@ -1691,8 +1691,9 @@ namespace VelmeRaPlayer.ViewModel
 
             Drawing.Rectangle working = Forms.Screen.GetWorkingArea(new Drawing.Point((int)win.Left, (int)win.Top));
             // スケーリングを考慮したウインドウサイズの取得
-            float dpi = (int)Drawing.Graphics.FromHwnd(new WindowInteropHelper(Application.Current.MainWindow).Handle).DpiX
-                        / 96f;
+            float dpi;
+            using (var graphics = Drawing.Graphics.FromHwnd(new WindowInteropHelper(Application.Current.MainWindow).Handle))
+                dpi = (int)graphics.DpiX / 96f;
             if (dpi != 1f)
             {
                 working = new Drawing.Rectangle()
@@ -1782,9 +1783,10 @@ namespace VelmeRaPlayer.ViewModel
                 seekviewList = null;
             }
             SeekView = null;
-            if (seekviewTask != null && seekviewTask.Status == TaskStatus.Running)
+            if (seekviewTask != null && !seekviewTask.IsCompleted)
             {
                 seekviewCancel.Cancel();
+                seekviewCancel = new CancellationTokenSource();
             }
 
             if (URLVisible == Visibility.Visible)
@@ -1929,6 +1931,7 @@ namespace VelmeRaPlayer.ViewModel
                         }
                         else
                         {
+                            tbReader.Dispose();
                             MainTitle = Application.Current.TryFindResource("title") as string;
                         }
                     }
@@ -1960,6 +1963,7 @@ namespace VelmeRaPlayer.ViewModel
                                 result = false;
                                 ProgressState += Application.Current.TryFindResource("misfailure") as string;
                             }
+                            process.Dispose();
                         }
                     }
                     else
@@ -1985,6 +1989,7 @@ namespace VelmeRaPlayer.ViewModel
                     }
                     else
                     {
+                        tbcReader.Dispose();
                         MainTitle = Application.Current.TryFindResource("title") as string;
                     }
                 }
@@ -2190,7 +2195,11 @@ namespace VelmeRaPlayer.ViewModel
         private void getTimer_Tick(object sender, EventArgs e)
         {
             DispatcherTimer getTimer = sender as DispatcherTimer;
-            if (tb_File.GetDuration() != null)
+            if (tb_File == null)
+            {
+                getTimer.Stop();
+            }
+            else if (tb_File.GetDuration() != null)
             {
                 tb_PlayTimes = tb_File.GetDuration().ToArray();
                 TotalTime = tb_PlayTimes.Aggregate((t1, t2) => t1.Add(t2)).ToString("hh\\:mm\\:ss");
@@ -2338,9 +2347,10 @@ namespace VelmeRaPlayer.ViewModel
                 seekviewList = null;
                 SeekView = null;
             }
-            if (seekviewTask != null && seekviewTask.Status == TaskStatus.Running)
+            if (seekviewTask != null && !seekviewTask.IsCompleted)
             {
                 seekviewCancel.Cancel();
+                seekviewCancel = new CancellationTokenSource();
             }
         }
 
@@ -2374,30 +2384,33 @@ namespace VelmeRaPlayer.ViewModel
                 seekPrevMax = 180;
             }
 
+            // The worker takes the block and frame count of this call; the UI thread may change both.
+            int plynum = tbp_Plynum;
+            int max = seekPrevMax;
+            CancellationToken token = seekviewCancel.Token;
             seekviewTask = Task.Run(new Func<List<BitmapSource>>(() =>
             {
                 try
                 {
                     // 指定フレーム数のリストを作成
-                    List<BitmapSource> itemlist = new List<BitmapSource>(seekPrevMax);
+                    List<BitmapSource> itemlist = new List<BitmapSource>(max);
 
                     // 背景画像の解像度を基準にコマの大きさを120x90で決定する
                     BitmapImage bitmap = new BitmapImage();
                     bitmap.BeginInit();
                     bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                    bitmap.StreamSource = tb_File.GetBackgroundResource(tbp_Plynum);
+                    bitmap.StreamSource = tb_File.GetBackgroundResource(plynum);
                     bitmap.EndInit();
                     bitmap.Freeze();
 
                     // 描画データを読み込むための配列
-                    IList<PenMoveDataFrame> drawResources = tb_File.GetDrawingResource(tbp_Plynum);
+                    IList<PenMoveDataFrame> drawResources = tb_File.GetDrawingResource(plynum);
                     int numPoints = drawResources.Count;
                     TBCDrawer tbsvDrawer = new TBCDrawer(drawResources,
                                                                              new Drawing.Size(
                                                                                       bitmap.PixelWidth, bitmap.PixelHeight
                                                                                               ));
 
-                    int max = seekPrevMax;
                     int interval = numPoints / max;
 
                     double ratio = Math.Max((double)bitmap.PixelWidth / 120d, (double)bitmap.PixelHeight / 90d);
@@ -2425,6 +2438,7 @@ namespace VelmeRaPlayer.ViewModel
                         RTBmp.Freeze();
                         itemlist.Add(RTBmp);
                     }
+                    drawTemp.Dispose();
                     return itemlist;
                 }
                 catch (Exception ex)
@@ -2432,9 +2446,10 @@ namespace VelmeRaPlayer.ViewModel
                     Console.WriteLine(ex);
                     return null;
                 }
-            }), seekviewCancel.Token).ContinueWith(tr =>
+            }), token).ContinueWith(tr =>
             {
-                if (tr.IsCompleted)
+                // A build cancelled by a later block or file leaves that one's list alone.
+                if (tr.IsCompleted && !token.IsCancellationRequested)
                 {
                     seekviewList = tr.Result;
                 }
@@ -3950,6 +3965,10 @@ namespace VelmeRaPlayer.ViewModel
                         {
                             SpecialState = string.Empty;
                             ResultText = Application.Current.TryFindResource("miscapnot") as string;
+                            if (TBPState == PlaybackState.Play)
+                            {
+                                SetPlaying();
+                            }
                             return false;
                         }
                         savepath = tbpFileManager.UnpackSave_Dialog(string.Empty);

@@ -32,7 +32,7 @@ namespace VelmeRaPlayer.ViewModel
         public void Send<TMessage>(INotifyPropertyChanged sender, TMessage message)
         {
             var actions = from o in list
-                          where (o.sender == sender && o.Type == message.GetType())
+                          where (o.sender == sender && o.Type == typeof(TMessage))
                           select o.action as Action<TMessage>;
             for (int i = 0; i < actions.Count(); i++)
             {

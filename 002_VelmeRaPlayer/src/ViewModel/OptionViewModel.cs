@@ -523,7 +523,7 @@ namespace VelmeRaPlayer.ViewModel
             startInfo.Arguments = "AdminOption";
             try
             {
-                var process = Process.Start(startInfo);
+                using (var process = Process.Start(startInfo))
                 if (waitExit)
                 {
                     process.WaitForExit();

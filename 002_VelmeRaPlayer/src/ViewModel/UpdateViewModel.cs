@@ -285,6 +285,7 @@ namespace VelmeRaPlayer.ViewModel
         private void UpdateCleanup()
         {
             playerUpdate.Checked -= Update_Checked;
+            playerUpdate.Downloading -= Update_Downloading;
             playerUpdate.Downloaded -= Update_Downloaded;
         }
 

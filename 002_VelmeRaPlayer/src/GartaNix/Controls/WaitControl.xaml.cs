@@ -90,8 +90,7 @@ namespace GartaNix.Controls
 
         private void OnWaitMessagePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            // NewValue may be null if WaitMessage is set to null, and ToString would then throw.
-            waitText.Text = e.NewValue.ToString();
+            waitText.Text = e.NewValue?.ToString();
         }
 
         private void OnProgressPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)

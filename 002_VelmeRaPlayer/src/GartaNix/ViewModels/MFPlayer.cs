@@ -245,9 +245,9 @@ namespace GartaNix.ViewModels
         {
             try
             {
-                // Without loaded audio there is no loader loop waiting, so only the stream is
+                // Without a loaded stream there is no loader loop waiting, so only the stream is
                 // released.
-                if (!engineEX.IsDisposed && engineEX.HasAudio())
+                if (!engineEX.IsDisposed && MediaSource != null)
                 {
                     engineEX.Pause();
                     isClose = true;
@@ -265,19 +265,21 @@ namespace GartaNix.ViewModels
 
         /// <summary>
         /// Each load starts a background loop that stays alive until the media is closed or fails.
-        /// The flags are reset first so that a previous close does not end the new loop at once.
+        /// Media still loaded is closed first, and the flags and the handle are reset so that a
+        /// previous close does not end the new loop or its wait at once.
         /// </summary>
         private void LoadMediaTask(Stream mediastream, string medianame)
         {
+            CloseMedia();
             isClose = false;
             isError = false;
+            // The handle stays unset while media is open; WaitEngineFinish blocks on it.
+            waitHandle.Reset();
             this.MediaSource = new ByteStream(mediastream);
             this.MediaName = medianame;
             Task.Run(() =>
             {
                 engineEX.SetSourceFromByteStream(MediaSource, medianame);
-                // The handle stays unset while media is open; WaitEngineFinish blocks on it.
-                waitHandle.Reset();
                 // Polls every 100 ms; a close or error takes up to that long to be seen.
                 do
                     Thread.Sleep(100); //wait close
@@ -287,11 +289,11 @@ namespace GartaNix.ViewModels
                 //close
                 if (isClose)
                     engineEX.Source = null; //**release
-                // Signalled after detaching on close, but before detaching on error.
-                waitHandle.Set();
                 //error
                 if (isError)
                     engineEX.Source = null; //**release
+                // Signalled once the source is detached, so the stream can be released.
+                waitHandle.Set();
             });
         }
 
@@ -344,7 +346,7 @@ namespace GartaNix.ViewModels
             {
                 try
                 {
-                    MediaInit();
+                    CloseMedia();
                 }
                 catch (Exception)
                 {
