@@ -12,14 +12,14 @@ namespace VelmeRa.Tests
 {
     public class ProjectReaderTests
     {
-        private static string WriteBlock(string dir, string name, string header)
+        private static string WriteBlock(string dir, string name, string header, byte[] drawing = null)
         {
             var path = Path.Combine(dir, name + TBCCommons.TBC_BLOCKEXT);
             var w = new BinaryWriter(File.Create(path));
             var head = TbcFile.Sjis.GetBytes(header);
             w.Write(head.Length);
             w.Write(head);
-            foreach (var part in new[] { new byte[] { 1, 2 }, TbcFile.Bcd(new[] { 0, 1, 0, 0, 1, 0 }), TbcFile.Pmd(new[] { 10, 0, 0, 0, 1, 1, 0, 0, 1 }, new[] { 750, 0, 0, 0, 1, 1, 0, 0, 3 }), TbcFile.Mp3(1) })
+            foreach (var part in new[] { new byte[] { 1, 2 }, TbcFile.Bcd(new[] { 0, 1, 0, 0, 1, 0 }), drawing ?? TbcFile.Pmd(new[] { 10, 0, 0, 0, 1, 1, 0, 0, 1 }, new[] { 750, 0, 0, 0, 1, 1, 0, 0, 3 }), TbcFile.Mp3(1) })
             {
                 w.Write(part.Length);
                 w.Write(part);
@@ -71,6 +71,9 @@ namespace VelmeRa.Tests
             Assert.Equal(new byte[] { 1, 2 }, block.GetBackgroundData());
             Assert.Equal(BCE_TYPE_PLAY, block.GetControlResource().Single().Event);
             Assert.Equal(750, block.GetDrawingTime());
+            var undrawn = new TBCBlockReader(WriteBlock(dir, "undrawn", "bg:a.png\n", new byte[0]));
+            Assert.True(undrawn.Read());
+            Assert.Equal(0, undrawn.GetDrawingTime());
             Assert.Equal(417, block.GetAudioResource().Length);
             Assert.Equal("a.mp3", TBCBlockReader.ReadHeader(path).AudioName);
 
@@ -104,6 +107,9 @@ namespace VelmeRa.Tests
             Assert.Equal(Path.Combine(dir, "1.mp3"), project.GetAudioPath(0));
             Assert.Null(project.GetDrawingPath(2));
             Assert.Equal(TBCategory.TBO, TBCommons.GetTBCategoryFromProject(dir));
+
+            File.WriteAllText(Path.Combine(dir, TBOCommons.TBO_SEQUENCE), "");
+            Assert.Equal(0, TBOProjectReader.ReadProject(dir).Count);
         }
 
         [Fact]

@@ -68,6 +68,14 @@ namespace VelmeRa.Tests
         }
 
         [Fact]
+        public void Mp3DurationLeavesOutId3Tag()
+        {
+            var tag = new byte[] { (byte)'I', (byte)'D', (byte)'3', 3, 0, 0, 0, 0, 1, 0 };
+
+            Assert.Equal(104.25, GartaNix.Models.AudioManager.GetMp3DurationTime(tag.Concat(new byte[128]).Concat(TbcFile.Mp3(4)).ToArray()));
+        }
+
+        [Fact]
         public void EndScreenFallsBackToDefaultImage()
         {
             var reader = new TBCFileReader();
@@ -119,6 +127,14 @@ namespace VelmeRa.Tests
             Assert.Equal(70000, TBCFileReader.GetControlResource(Path.Combine(dir, "a.bcd")).Single().RecordTime);
             Assert.Equal(PenMoveDataFrame.ShapeRect, TBCFileReader.GetDrawingResource(Path.Combine(dir, "a.pmd")).Single().Shape);
             Assert.Null(TBCFileReader.GetDrawingResource(Path.Combine(dir, "none.pmd")));
+
+            foreach (var (name, data) in new[] {
+                ("a.bcd", TBCFileReader.SerializeBCD(TBCFileReader.GetControlResource(Path.Combine(dir, "a.bcd")))),
+                ("a.pmd", TBCFileReader.SerializePMD(TBCFileReader.GetDrawingResource(Path.Combine(dir, "a.pmd")))) })
+            {
+                data.Position = 0;
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, name)), new BinaryReader(data).ReadBytes(100));
+            }
         }
     }
 }

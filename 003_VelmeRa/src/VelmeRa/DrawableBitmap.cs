@@ -794,8 +794,8 @@ namespace VelmeRa
                 {
                     //ブラシの作成
                     SolidBrush brush = new SolidBrush(color);
-                    //四角塗りつぶしの描画
-                    backBuffGraphics.FillRectangle(brush, drawing_rect);
+                    //四角塗りつぶしの描画(ダブルバッファ時は張り付ける紙へ)
+                    (isDoubleBuffer ? doubleBuffGraphics : backBuffGraphics).FillRectangle(brush, drawing_rect);
                     //デストラクタ
                     brush.Dispose();
 
@@ -968,8 +968,8 @@ namespace VelmeRa
                     //ブラシの作成
                     SolidBrush brush = new SolidBrush(color);
 
-                    //円塗りつぶしの描画
-                    backBuffGraphics.FillEllipse(brush, drawingRect);
+                    //円塗りつぶしの描画(ダブルバッファ時は張り付ける紙へ)
+                    (isDoubleBuffer ? doubleBuffGraphics : backBuffGraphics).FillEllipse(brush, drawingRect);
                     //デストラクタ
                     brush.Dispose();
 
@@ -990,16 +990,7 @@ namespace VelmeRa
                     }
 
                     var updateRect = path.GetBounds(null, pen);
-                    // If the ellipse bounds start left of or above the bitmap, no dirty rectangle
-                    // is added. The fill is still in the back buffer but will show only on a later
-                    // refresh. Unlock is called before this early return, because leaving the
-                    // bitmap locked would freeze its display.
-                    if (updateRect.X < 0 || updateRect.Y < 0)
-                    {
-                        this.DrawingBitmap.Unlock();
-                        return;
-                    }
-
+                    // Bounds that start left of or above the bitmap are clamped by CalcUpdateRect.
                     var updateWindow = CalcUpdateRect(updateRect);
                     if (updateWindow.HasArea)   //エリアがある場合
                         this.DrawingBitmap.AddDirtyRect(updateWindow);
@@ -1023,7 +1014,7 @@ namespace VelmeRa
 
             //描画部分がバックバッファの範囲内だったら更新をかける
 
-            var window = new Int32Rect(Math.Max(local.X, 0), Math.Max(local.Y, 0), this.BitmapSize.Width - local.X, this.BitmapSize.Height - local.Y);
+            var window = new Int32Rect(Math.Max(local.X, 0), Math.Max(local.Y, 0), this.BitmapSize.Width - Math.Max(local.X, 0), this.BitmapSize.Height - Math.Max(local.Y, 0));
             // The width runs to the right edge of the bitmap rather than to the image width, so
             // the whole area from local to the bottom-right corner is refreshed.
             if (window.HasArea)
@@ -1198,7 +1189,7 @@ namespace VelmeRa
         public void ClearRect(System.Drawing.Color color, int x, int y, int width, int height)
         {
             this.DrawingBitmap.Lock();
-            Int32Rect window = new Int32Rect(Math.Max(x, 0), Math.Max(y, 0), Math.Min(width, this.BitmapSize.Width - x), Math.Min(height, this.BitmapSize.Height - y));
+            Int32Rect window = new Int32Rect(Math.Max(x, 0), Math.Max(y, 0), Math.Min(x + width, this.BitmapSize.Width) - Math.Max(x, 0), Math.Min(y + height, this.BitmapSize.Height) - Math.Max(y, 0));
             if(window.HasArea)
             {
                 Rectangle clearingRect = new Rectangle(window.X, window.Y, window.Width, window.Height);
@@ -1270,7 +1261,7 @@ namespace VelmeRa
             //バッファをロック
             DrawingBitmap.Lock();
 
-            Int32Rect window = new Int32Rect(Math.Max(x, 0), Math.Max(y, 0), Math.Min(width, this.BitmapSize.Width - x), Math.Min(height, this.BitmapSize.Height - y));
+            Int32Rect window = new Int32Rect(Math.Max(x, 0), Math.Max(y, 0), Math.Min(x + width, this.BitmapSize.Width) - Math.Max(x, 0), Math.Min(y + height, this.BitmapSize.Height) - Math.Max(y, 0));
             if(window.HasArea)
             {
                 Rectangle clearingRect = new Rectangle(window.X, window.Y, window.Width, window.Height);

@@ -202,8 +202,16 @@ namespace GartaNix.Models
             try
             {
                 var mp3 = new MP3_INFO();
+                // An ID3v2 tag before the first frame ("ID3", version, flags, then its size in four
+                // 7-bit bytes) is left out.
+                int tagsize = 0;
+                if (total > 10 && mp3Data[0] == 'I' && mp3Data[1] == 'D' && mp3Data[2] == '3')
+                {
+                    tagsize = 10 + (mp3Data[6] << 21 | mp3Data[7] << 14 | mp3Data[8] << 7 | mp3Data[9]);
+                }
+                total -= tagsize;
                 int rest = total;
-                using (var stream = new MemoryStream(mp3Data))
+                using (var stream = new MemoryStream(mp3Data, tagsize, total))
                 using (var reader = new BinaryReader(stream))
                 {
                     do
@@ -229,9 +237,10 @@ namespace GartaNix.Models
                         // padding. For 1152 samples, 128 kbps and 44100 Hz that is 417 bytes plus
                         // padding.
                         int flamesize = Exc_SampleNum[mp3.Id - 2, mp3.Layer - 1] * bit * 1000 / 8 / sampl + mp3.Pudding;
+                        // A Layer I padding slot is four bytes.
                         if (mp3.Layer == 3)
                         {
-                            flamesize *= 4;
+                            flamesize += mp3.Pudding * 3;
                         }
                         //3byte読まれているからflamesize-3
                         reader.ReadBytes(flamesize - 3);

@@ -330,7 +330,7 @@ namespace GartaNix.Models
             {
                 // FileMode.Open can throw if the file is removed after the Exists check; the catch
                 // turns that into null.
-                using (FileStream fs = new FileStream(path, FileMode.Open))
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                  using (StreamReader sr = new StreamReader(fs, new UTF8Encoding(false)))
                  {
                      while (!sr.EndOfStream)
@@ -366,7 +366,7 @@ namespace GartaNix.Models
             {
                 // The "shift_jis" code page is built into .NET Framework, so GetEncoding needs no
                 // provider registration here.
-                using (FileStream fs = new FileStream(path, FileMode.Open))
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                  using (StreamReader sr = new StreamReader(fs, System.Text.Encoding.GetEncoding("shift_jis")))
                  {
                      while (!sr.EndOfStream)

@@ -150,8 +150,9 @@ namespace VelmeRa.Contents.Decode
         {
             IList<PenMoveDataFrame> pmds = GetDrawingResource();
             // The last pen record's Time is used as the drawing time, so this assumes records are
-            // stored in time order; an empty drawing part makes GetDrawingResource return null and
-            // this line throws.
+            // stored in time order; an empty drawing part has no records and no drawing time.
+            if (pmds == null)
+                return 0;
             return pmds[pmds.Count - 1].Time;
         }
         

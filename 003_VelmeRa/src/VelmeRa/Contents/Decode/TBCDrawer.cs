@@ -125,8 +125,8 @@ namespace VelmeRa.Contents.Decode
             // findex is 0, or when no frame has a positive Time (findex stays -1).
             if (findex > zero)
             {
-                this.PrewriteIndex = findex;
                 this.DrawRange(solid, middle, cursor, zero, findex);
+                this.PrewriteIndex = findex;
             }
         }
 
@@ -239,18 +239,19 @@ namespace VelmeRa.Contents.Decode
 
             if (middle != null)
             {
+                // A shape committed to the solid layer in this batch must not stay visible as a
+                // preview. The middle layer is cleared before the preview pass for that reason, so
+                // a shape begun in the same batch keeps its preview.
+                if (midUpdate)
+                {
+                    middle.Clear();
+                }
+
                 // StartMiddleData is set only while a shape is in progress, so the preview is
                 // drawn only during a stroke.
                 if (this.StartMiddleData.Type != PenMoveDataFrame.DataType.None)
                 {
                     this.DrawMiddle(middle, drawlist[drawlist.Count - 1]);
-                }
-
-                // A shape committed to the solid layer in this batch must not stay visible as a
-                // preview. The middle layer is cleared after the preview pass for that reason.
-                if (midUpdate)
-                {
-                    middle.Clear();
                 }
             }
         }

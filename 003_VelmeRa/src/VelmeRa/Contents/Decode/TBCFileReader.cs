@@ -931,7 +931,7 @@ namespace VelmeRa.Contents.Decode
         internal static Stream SerializeBCD(IList<BackControlDataFrame> bcdlist)
         {
             var ms = new MemoryStream();   //バイナリファイルの出力先
-            using (var writer = new BinaryWriter(ms, Encoding.ASCII)) {
+            using (var writer = new BinaryWriter(ms, Encoding.ASCII, true)) {
                 foreach (var item in bcdlist) {
                     writer.Write(Reverse(BitConverter.GetBytes(item.RecordTime)));
                     writer.Write(item.Event);
@@ -976,7 +976,7 @@ namespace VelmeRa.Contents.Decode
         internal static Stream SerializePMD(IList<PenMoveDataFrame> pmdlist)
         {
             var ms = new MemoryStream();   //バイナリファイルの出力先
-            using (var writer = new BinaryWriter(ms, Encoding.ASCII)) {
+            using (var writer = new BinaryWriter(ms, Encoding.ASCII, true)) {
                 foreach (var item in pmdlist) {
                     writer.Write(item.Time);
                     writer.Write(item.X);

@@ -215,6 +215,10 @@ namespace VelmeRa.Contents.Decode
         /// </summary>
         public BackControlDataFrame OperationRangeMilli(int current)
         {
+            if (BcdCount == 0)
+            {
+                return default(BackControlDataFrame);
+            }
             int lastindex = -1;
             for (int i = 0; i < BcdCount; i++)
             {
@@ -356,8 +360,8 @@ namespace VelmeRa.Contents.Decode
         }
 
         /// <summary>
-        /// This writes into the frame taken from BcdList, so a later call on the same index starts
-        /// from the changed PlayTime.
+        /// This writes into a copy of the frame taken from BcdList, so the recorded PlayTime stays
+        /// as it was for later calls.
         /// </summary>
         private BackControlDataFrame RestoreOperation(int index, int rectime)
         {

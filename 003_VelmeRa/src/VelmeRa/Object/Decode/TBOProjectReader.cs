@@ -123,7 +123,8 @@ namespace VelmeRa.Object.Decode
                         data.AudioName = sreader.ReadLine();
                         datalist.Add(data);
                     }
-                    catch (FormatException)
+                    // An empty file gives no number line at all (null).
+                    catch (Exception ex) when (ex is FormatException || ex is ArgumentNullException)
                     {
                         break;
                     }
