@@ -4,7 +4,7 @@ namespace TBPackUncompress {
     class Program {
         static int Main(string[] args) {
 
-            bool cmpRes = false;
+            bool unpacked = false;
 
             try {
                 if (args.Length == 0) {
@@ -16,11 +16,11 @@ namespace TBPackUncompress {
                     if (args.Length == 1) {
                         // With only one argument, an empty string is passed as the second.
                         if (tbReader.ReadPack(args[0],"")) {
-                            cmpRes = true;
+                            unpacked = true;
                         }
                     } else {
                         if (tbReader.ReadPack(args[0], args[1])) {
-                            cmpRes = true;
+                            unpacked = true;
                         }
                     }
                 }
@@ -28,9 +28,9 @@ namespace TBPackUncompress {
                 MessageBox.Show(ex.Message);
             }
 
-            // A false ReadPack result and a caught TBOReadException both leave cmpRes false, so
+            // A false ReadPack result and a caught TBOReadException both leave unpacked false, so
             // both return -1.
-            if (cmpRes == false) {
+            if (unpacked == false) {
                 return -1;
             }
 
