@@ -15,7 +15,7 @@ namespace VelmeRaPlayer.View
         public InfomationWindow()
         {
             this.InitializeComponent();
-            tbFile = null;;
+            tbFile = null;
             tbcFReader = null;
         }
 
@@ -28,7 +28,7 @@ namespace VelmeRaPlayer.View
             this.DataContext = new ViewModel.InfomationViewModel();
             this.InitializeComponent();
 
-            tbFile = null;;
+            tbFile = null;
             tbcFReader = null;
 
             if(_tbfile is VelmeRaFileReader)

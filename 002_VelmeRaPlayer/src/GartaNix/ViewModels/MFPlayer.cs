@@ -102,7 +102,7 @@ namespace GartaNix.ViewModels
             set
             {
                 engineEX.DefaultPlaybackRate=value;
-                engineEX.PlaybackRate = value; ;
+                engineEX.PlaybackRate = value;
             }
         }
         public double Volume
