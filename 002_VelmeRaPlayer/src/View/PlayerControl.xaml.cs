@@ -198,15 +198,15 @@ namespace VelmeRaPlayer.View
         {
             try
             {
-                Thumb v = (this.volumeSlider.Template.FindName("PART_Track", this.volumeSlider) as System.Windows.Controls.Primitives.Track).Thumb;
+                Thumb volumeThumb = (this.volumeSlider.Template.FindName("PART_Track", this.volumeSlider) as System.Windows.Controls.Primitives.Track).Thumb;
                 // Removing the handler before adding it keeps one subscription per thumb, even
                 // when Loaded runs again through the retry or a later reload.
-                v.MouseEnter -= Thumb_MouseEnter;
-                v.MouseEnter += Thumb_MouseEnter;
+                volumeThumb.MouseEnter -= Thumb_MouseEnter;
+                volumeThumb.MouseEnter += Thumb_MouseEnter;
 
-                Thumb s = (this.seekingSlider.Template.FindName("PART_Track", this.seekingSlider) as System.Windows.Controls.Primitives.Track).Thumb;
-                s.MouseEnter -= Thumb_MouseEnter;
-                s.MouseEnter += Thumb_MouseEnter;
+                Thumb seekThumb = (this.seekingSlider.Template.FindName("PART_Track", this.seekingSlider) as System.Windows.Controls.Primitives.Track).Thumb;
+                seekThumb.MouseEnter -= Thumb_MouseEnter;
+                seekThumb.MouseEnter += Thumb_MouseEnter;
             }
             catch (Exception)
             {
@@ -216,7 +216,7 @@ namespace VelmeRaPlayer.View
                     // The continuation runs on uiScheduler, so the retry touches the templates on
                     // the UI thread. It passes null sender and args, which this handler does not
                     // read.
-                    Task.Delay(1000).ContinueWith(@as =>
+                    Task.Delay(1000).ContinueWith(task =>
                     {
                         this.UserControl_Loaded(null, null);
                     }, this.uiScheduler);
