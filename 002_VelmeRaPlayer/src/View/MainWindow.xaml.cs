@@ -40,7 +40,7 @@ namespace VelmeRaPlayer.View
         static MainWindow()
         {
             EnsureStandardPopupAlignment();
-            SystemParameters.StaticPropertyChanged += (e, o) => EnsureStandardPopupAlignment();
+            SystemParameters.StaticPropertyChanged += (sender, args) => EnsureStandardPopupAlignment();
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace VelmeRaPlayer.View
             this.DataContext = new MainViewModel();
 
             InitializeComponent();
-            this.MouseLeftButtonDown += (e, o) =>
+            this.MouseLeftButtonDown += (sender, args) =>
             {
                 // Dragging the window by its body is allowed only when no capture rectangle is
                 // being drawn and the window has a frame, which excludes borderless full screen.
@@ -245,19 +245,19 @@ namespace VelmeRaPlayer.View
 
         private void ScreenCaptcha_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var da = new Rect(Left, Top, ActualWidth, ActualHeight);
+            var captureArea = new Rect(Left, Top, ActualWidth, ActualHeight);
 
             // When maximized, the capture area is taken from the monitor that contains the
             // window's top-left corner. A framed window uses that monitor's working area, and a
             // borderless one uses its full bounds.
             if (WindowState == WindowState.Maximized)
             {
-                var screen = this.WindowStyle != WindowStyle.None ? WinForms.Screen.GetWorkingArea(new System.Drawing.Point((int)da.X, (int)da.Y)) : WinForms.Screen.GetBounds(new System.Drawing.Point((int)da.X, (int)da.Y));
+                var screen = this.WindowStyle != WindowStyle.None ? WinForms.Screen.GetWorkingArea(new System.Drawing.Point((int)captureArea.X, (int)captureArea.Y)) : WinForms.Screen.GetBounds(new System.Drawing.Point((int)captureArea.X, (int)captureArea.Y));
 
-                da = new Rect(screen.X, screen.Y, screen.Width, screen.Height);
+                captureArea = new Rect(screen.X, screen.Y, screen.Width, screen.Height);
             }
 
-            vm.CaptureArea(da);
+            vm.CaptureArea(captureArea);
 
             vm.ScreenCapture(e.Parameter as string,
                 new Size(graffitiCanvas.ActualWidth, graffitiCanvas.ActualHeight),
@@ -295,17 +295,17 @@ namespace VelmeRaPlayer.View
 
         private void PropertiesCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // Passes this window's native handle source to the view model. A null path means there
+            // Passes this window's native handle source to the view model. A null reader means there
             // is nothing to show.
-            var window = PresentationSource.FromVisual(this) as HwndSource;
+            var hwndSource = PresentationSource.FromVisual(this) as HwndSource;
 
-            var filePath = vm.FileProperty(window);
+            var fileReader = vm.FileProperty(hwndSource);
 
-            if (filePath != null)
+            if (fileReader != null)
             {
-                var file = new InfomationWindow(filePath);
-                file.Owner = this;
-                file.ShowDialog();
+                var infoWindow = new InfomationWindow(fileReader);
+                infoWindow.Owner = this;
+                infoWindow.ShowDialog();
             }
         }
 

@@ -28,7 +28,7 @@ namespace VelmeRaPlayer.View
 			InitializeComponent();
 
 			// Pressing the left button anywhere on the window lets it be dragged.
-			MouseLeftButtonDown += (e, o) => { this.DragMove(); };
+			MouseLeftButtonDown += (sender, args) => { this.DragMove(); };
 		}
 		#endregion
 
