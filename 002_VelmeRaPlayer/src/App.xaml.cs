@@ -59,10 +59,10 @@ namespace VelmeRaPlayer
                     // ExeFile is still null at this point, because OnStartup has not run, so the
                     // command line supplies the name.
                     var exename = ExeFile ?? Path.GetFileName(Environment.GetCommandLineArgs()[0]);
-                    foreach (var ff in Directory.EnumerateDirectories(Path.GetDirectoryName(SettingManager.GetAppLocalFolder()),
+                    foreach (var settingsDir in Directory.EnumerateDirectories(Path.GetDirectoryName(SettingManager.GetAppLocalFolder()),
                                                             exename + "*"))
                     {
-                        try { Directory.Delete(ff, true); }
+                        try { Directory.Delete(settingsDir, true); }
                         catch (Exception) { }
                     }
                 }
