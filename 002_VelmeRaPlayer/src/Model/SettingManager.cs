@@ -32,8 +32,7 @@ namespace VelmeRaPlayer.Model
 
             // Example: LocalApplicationData\<Company>\<Title>; this need not equal
             // SettingData.tbp_LocalPath, which uses the Windows Forms company and product names.
-            string locastr = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), comattr.Company, titattr.Title);
-            return locastr;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), comattr.Company, titattr.Title);
         }
 
         /// <summary>
@@ -49,8 +48,7 @@ namespace VelmeRaPlayer.Model
             // Assemblyから会社名を取得
             var comattr = (AssemblyCompanyAttribute)Attribute.GetCustomAttribute(executingAssembly, typeof(AssemblyCompanyAttribute));
 
-            string romastr = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), comattr.Company, titattr.Title);
-            return romastr;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), comattr.Company, titattr.Title);
         }
 
         /* フォルダ */
@@ -111,12 +109,12 @@ namespace VelmeRaPlayer.Model
         public static string GetAppRomingFile(string filename)
         {
             // A missing roaming folder is reported as null, the same as a missing file.
-            if (!CheckAppRoming(out string local))
+            if (!CheckAppRoming(out string roming))
             {
                 return null;
             }
 
-            string temppath = Path.Combine(local, filename);
+            string temppath = Path.Combine(roming, filename);
             if (File.Exists(temppath))
             {
                 return temppath;

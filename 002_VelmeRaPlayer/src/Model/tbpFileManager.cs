@@ -81,8 +81,7 @@ namespace VelmeRaPlayer.Model
                     {
                         while (!reader.EndOfStream)
                         {
-                            string temptx = reader.ReadLine();
-                            lines.Add(temptx);
+                            lines.Add(reader.ReadLine());
                         }
                         return lines;
                     }

@@ -16,12 +16,12 @@ namespace VelmeRaPlayer.Model
         {
             // The result of creating the folder is not checked; a failed creation shows up as a
             // missing file.
-            if (!SettingManager.CheckAppRoming(out string local))
+            if (!SettingManager.CheckAppRoming(out string roming))
             {
-                tbpFileManager.CreateDirectory(local);
+                tbpFileManager.CreateDirectory(roming);
             }
 
-            string tempname = Path.Combine(local, filename);
+            string tempname = Path.Combine(roming, filename);
 
             // 設定ファイルがある場合
             if (File.Exists(tempname))
@@ -37,15 +37,15 @@ namespace VelmeRaPlayer.Model
         /// </summary>
         public static bool RomingOutput(string filename, string content)
         {
-            if (!SettingManager.CheckAppRoming(out string local))
+            if (!SettingManager.CheckAppRoming(out string roming))
             {
-                tbpFileManager.CreateDirectory(local);
+                tbpFileManager.CreateDirectory(roming);
             }
 
             try
             {
                 // Overwrites the whole file and adds a trailing newline.
-                File.WriteAllText(Path.Combine(local, filename), content + Environment.NewLine);
+                File.WriteAllText(Path.Combine(roming, filename), content + Environment.NewLine);
                 return true;
             }
             catch (Exception)
@@ -59,14 +59,14 @@ namespace VelmeRaPlayer.Model
         /// </summary>
         public static bool RomingOutput_XML(string filename, XDocument xDoc)
         {
-            if (!SettingManager.CheckAppRoming(out string local))
+            if (!SettingManager.CheckAppRoming(out string roming))
             {
-                tbpFileManager.CreateDirectory(local);
+                tbpFileManager.CreateDirectory(roming);
             }
 
             try
             {
-                string temppath = Path.Combine(local, filename);
+                string temppath = Path.Combine(roming, filename);
 
                 // 引数のXML要素の書き込みにて既に存在する場合は该当情報に対して上書き保存を行う
                 xDoc.Save(temppath);

@@ -33,13 +33,13 @@ namespace VelmeRaPlayer.Model
                     {
                         // The file name has one-second resolution, so two captures in the same
                         // second overwrite each other.
-                        string savedirs = Path.Combine(savePath,
+                        string saveFile = Path.Combine(savePath,
                             string.Format("CaptureImage_{0}.{1}", DateTime.Now.ToString("yyyyMMddHHmmss"), "png"));
 
                         // 画面の矩形内をコピー（表示されているすべてのウィンドウがコピーされる）
                         g.CopyFromScreen(new WinDrawingPoint((int)winRect.Left, (int)winRect.Top), new WinDrawingPoint(0, 0), bitmap.Size);
                         // ビットマップ画像のファイル保存
-                        using (FileStream fs = new FileStream(savedirs, FileMode.Create, FileAccess.Write))
+                        using (FileStream fs = new FileStream(saveFile, FileMode.Create, FileAccess.Write))
                         {
                             bitmap.Save(fs, WinDrawingImgFormat.Png);
                         }
@@ -120,7 +120,7 @@ namespace VelmeRaPlayer.Model
         {
             // キャンバス描画用のビジュアルを生成
             WinMediaImaging.RenderTargetBitmap rtb = new WinMediaImaging.RenderTargetBitmap(
-                (int)(oldSize).Width, (int)(oldSize).Height, 96, 96, WinMediaFormat.PixelFormats.Pbgra32);
+                (int)oldSize.Width, (int)oldSize.Height, 96, 96, WinMediaFormat.PixelFormats.Pbgra32);
             WinMediaFormat.DrawingVisual bmpvisual = new WinMediaFormat.DrawingVisual();
             using (WinMediaFormat.DrawingContext dc = bmpvisual.RenderOpen())
             {
@@ -146,8 +146,8 @@ namespace VelmeRaPlayer.Model
                 bitmapImg.CacheOption = WinMediaImaging.BitmapCacheOption.OnLoad;
                 bitmapImg.StreamSource = destStream;
                 // 再描画時のサイズをここで指定
-                bitmapImg.DecodePixelWidth = (int)(newSize).Width;
-                bitmapImg.DecodePixelHeight = (int)(newSize).Height;
+                bitmapImg.DecodePixelWidth = (int)newSize.Width;
+                bitmapImg.DecodePixelHeight = (int)newSize.Height;
                 bitmapImg.EndInit();
 
                 // Freezing makes the image usable from other threads.
