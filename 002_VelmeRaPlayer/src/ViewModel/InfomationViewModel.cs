@@ -232,8 +232,7 @@ namespace VelmeRaPlayer.ViewModel
             string pausenumber = string.Empty;
             for (int idx = 0; idx < tbfile.BlockCount; idx++)
             {
-                BlockCategory bc = tbfile.GetBlockCategory(idx);
-                switch (bc)
+                switch (tbfile.GetBlockCategory(idx))
                 {
                     // Only pause blocks are counted; every other category is passed over.
                     case BlockCategory.Pause:

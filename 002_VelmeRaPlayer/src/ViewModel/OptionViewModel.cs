@@ -174,9 +174,9 @@ namespace VelmeRaPlayer.ViewModel
             if (!done) LanguageIndex = 0;
         }
 
-        public void OptionLoad(XmlSettings _settings)
+        public void OptionLoad(XmlSettings settings)
         {
-            this.tbp_settings = _settings;
+            this.tbp_settings = settings;
 
             StartUpdate = Convert.ToBoolean(tbp_settings.GetSetting("Main", "Update", true.ToString()));
             ViewFit = Convert.ToBoolean(tbp_settings.GetSetting("View", "BGFit", ViewFit.ToString()));
@@ -488,16 +488,16 @@ namespace VelmeRaPlayer.ViewModel
                             {
                                 foreach (var item in VelmeRa.Data.FileCommons.TB_REGISTEXTENSIONS)
                                 {
-                                    var value2 = pgids.GetValue(item, null);
-                                    if (value2 == null || (string)value2 != "VelmeRaPlayer")
+                                    var progId = pgids.GetValue(item, null);
+                                    if (progId == null || (string)progId != "VelmeRaPlayer")
                                     {
                                         pgids.SetValue(item, "VelmeRaPlayer", RegistryValueKind.String);
                                     }
                                 }
                                 foreach (var item in VelmeRa.Contents.TBCCommons.TBC_EXTENSIONS)
                                 {
-                                    var value2 = pgids.GetValue(item, null);
-                                    if (value2 == null || (string)value2 != "VelmeRaPlayer")
+                                    var progId = pgids.GetValue(item, null);
+                                    if (progId == null || (string)progId != "VelmeRaPlayer")
                                     {
                                         pgids.SetValue(item, "VelmeRaPlayer", RegistryValueKind.String);
                                     }

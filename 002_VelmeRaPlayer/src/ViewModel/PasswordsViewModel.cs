@@ -19,10 +19,10 @@ namespace VelmeRaPlayer.ViewModel
 
         public bool Result { get; set; }
 
-        public PasswordsViewModel(string _correct)
+        public PasswordsViewModel(string correct)
         {
             Result = false;
-            correctPasswords = _correct;
+            correctPasswords = correct;
         }
 
         public bool ToPlaying(string inputPasswords)

@@ -36,8 +36,8 @@ namespace VelmeRaPlayer.ViewModel
             {
                 if (_autoToolTip == null)
                 {
-                    FieldInfo toolVal = typeof(Slider).GetField("_autoToolTip", BindingFlags.NonPublic | BindingFlags.Instance);
-                    _autoToolTip = toolVal.GetValue(this) as ToolTip;
+                    FieldInfo toolTipField = typeof(Slider).GetField("_autoToolTip", BindingFlags.NonPublic | BindingFlags.Instance);
+                    _autoToolTip = toolTipField.GetValue(this) as ToolTip;
                 }
                 return _autoToolTip;
             }
