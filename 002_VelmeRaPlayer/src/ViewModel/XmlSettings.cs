@@ -60,11 +60,11 @@ namespace VelmeRaPlayer.ViewModel
                         new XElement("Seek", seeking)
                     ),
                     new XElement("Mouse",
-                        new XElement("LeftS", 1),
-                        new XElement("LeftD", 5),
-                        new XElement("Wheel", 0),
-                        new XElement("Side4Th", 3),
-                        new XElement("Side5Th", 4)
+                        new XElement("LeftS", MouseSetting.GES_PLAYPAUSE),
+                        new XElement("LeftD", MouseSetting.GES_FULLWIN),
+                        new XElement("Wheel", MouseSetting.GES_NOTHING),
+                        new XElement("Side4Th", MouseSetting.GES_PREBLOCK),
+                        new XElement("Side5Th", MouseSetting.GES_NEXTBLOCK)
                 )));
         }
 
@@ -75,8 +75,8 @@ namespace VelmeRaPlayer.ViewModel
         public bool SettingsLoad(tbpArgs args)
         {
             //設定ファイルを探す
-            string filenames = SettingManager.GetAppRomingFile("settings.xml");
-            if (string.IsNullOrEmpty(filenames)) {
+            string settingsFile = SettingManager.GetAppRomingFile("settings.xml");
+            if (string.IsNullOrEmpty(settingsFile)) {
                 //ファイルが見つからない場合、プログラムに内蔵されてる設定を使う
                 CreateXDoc(args);
                 //直ちに保存する
@@ -84,7 +84,7 @@ namespace VelmeRaPlayer.ViewModel
             }
             else {
                 //指定コマンドライン引数をXDocに反映させる設定
-                xmlDoc = XDocument.Load(filenames);
+                xmlDoc = XDocument.Load(settingsFile);
                 if (args.Force)
                 {
                     string backfit = args.BackgroundFit ? bool.TrueString : bool.FalseString;
