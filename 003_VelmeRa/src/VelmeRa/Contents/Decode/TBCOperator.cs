@@ -42,18 +42,17 @@ namespace VelmeRa.Contents.Decode
                 return 0;
             }
 
-            BackControlDataFrame operation;
-            operation = bcdlist[bcdlist.Count - 1];
+            BackControlDataFrame operation = bcdlist[bcdlist.Count - 1];
             switch (operation.Event)
             {
                 case (int)BCE_TYPE.VC_PLAY:
                     // While playing, the video has moved on by the time passed since the frame:
                     // PlayTime 5000, RecordTime 2000, rectime 3500 gives 6500. A rectime before
                     // the frame adds nothing.
-                    var subtime = Math.Max(rectime - (int)operation.RecordTime, 0);
-                    return (int)operation.PlayTime + subtime;
+                    var subtime = Math.Max(rectime - operation.RecordTime, 0);
+                    return operation.PlayTime + subtime;
                 case (int)BCE_TYPE.VC_PAUSE:
-                    return (int)operation.PlayTime;
+                    return operation.PlayTime;
                 case (int)BCE_TYPE.VC_STOP:
                     return 0;
                 case (int)BCE_TYPE.VC_SEEK:
@@ -69,11 +68,11 @@ namespace VelmeRa.Contents.Decode
                                 case (int)BCE_TYPE.VC_PLAY:
                                     // The elapsed time is counted from the seek frame, not from
                                     // the earlier play frame.
-                                    var seeksubtime = Math.Max(rectime - (int)operation.RecordTime, 0);
-                                    return (int)operation.PlayTime + seeksubtime;
+                                    var seeksubtime = Math.Max(rectime - operation.RecordTime, 0);
+                                    return operation.PlayTime + seeksubtime;
                                 case (int)BCE_TYPE.VC_PAUSE:
                                 case (int)BCE_TYPE.VC_STOP:
-                                    return (int)operation.PlayTime;
+                                    return operation.PlayTime;
                             }
 
                             // Unreachable, since every event accepted by VideoEventOtherSeek
@@ -83,7 +82,7 @@ namespace VelmeRa.Contents.Decode
                     }
 
                     // No earlier play state was found, so the seek position is held as it is.
-                    return (int)operation.PlayTime;
+                    return operation.PlayTime;
             }
 
             return -1;
@@ -122,7 +121,7 @@ namespace VelmeRa.Contents.Decode
                 }
                 else
                 {
-                    position = (int)operation.PlayTime;
+                    position = operation.PlayTime;
                 }
             }
 
@@ -203,8 +202,7 @@ namespace VelmeRa.Contents.Decode
             // state is left alone.
             if (lastindex < BcdCount && (LastIndex != lastindex || isseek))
             {
-                int index = lastindex;
-                RestoreOperation(scroll, media, index, current, !isseek);
+                RestoreOperation(scroll, media, lastindex, current, !isseek);
                 LastIndex = lastindex;
             }
         }
@@ -303,7 +301,7 @@ namespace VelmeRa.Contents.Decode
                 case BCE_TYPE.VC_PLAY:
                     // Same elapsed-time rule as GetFilalPosition: position = PlayTime + (rectime -
                     // RecordTime), never less than PlayTime.
-                    int subtime = Math.Max(rectime - (int)operation.RecordTime, 0);
+                    int subtime = Math.Max(rectime - operation.RecordTime, 0);
                     media.Position = TimeSpan.FromMilliseconds(operation.PlayTime + subtime);
 
                     System.Console.WriteLine("Play posi : {0}", media.Position);
@@ -370,7 +368,7 @@ namespace VelmeRa.Contents.Decode
             switch (ope)
             {
                 case BCE_TYPE.VC_PLAY:
-                    int subtime = Math.Max(rectime - (int)operation.RecordTime, 0);
+                    int subtime = Math.Max(rectime - operation.RecordTime, 0);
                     operation.PlayTime += subtime;
                     LastPlayState = ope;
                     break;
@@ -405,11 +403,11 @@ namespace VelmeRa.Contents.Decode
                 switch (eventType)
                 {
                     case BCE_TYPE.VC_PLAY:
-                        int subtime = Math.Max(crectime - (int)operation.RecordTime, 0);
-                        return new Tuple<TimeSpan, BCE_TYPE>(TimeSpan.FromMilliseconds(operation.PlayTime + subtime), (BCE_TYPE)prevope.Event);
+                        int subtime = Math.Max(crectime - operation.RecordTime, 0);
+                        return new Tuple<TimeSpan, BCE_TYPE>(TimeSpan.FromMilliseconds(operation.PlayTime + subtime), eventType);
                     case BCE_TYPE.VC_PAUSE:
                     case BCE_TYPE.VC_STOP:
-                        return new Tuple<TimeSpan, BCE_TYPE>(TimeSpan.FromMilliseconds(operation.PlayTime), (BCE_TYPE)prevope.Event);
+                        return new Tuple<TimeSpan, BCE_TYPE>(TimeSpan.FromMilliseconds(operation.PlayTime), eventType);
                 }
             }
 
@@ -444,8 +442,7 @@ namespace VelmeRa.Contents.Decode
         /// </summary>
         private void RestoreFinalOperation(ScrollViewer scroll, MediaElement media, IList<BackControlDataFrame> bcdlist, int rectime, bool isplaystate)
         {
-            BackControlDataFrame operation;
-            operation = bcdlist[bcdlist.Count - 1];
+            BackControlDataFrame operation = bcdlist[bcdlist.Count - 1];
             if (scroll != null)
             {
                 scroll.ScrollToHorizontalOffset(operation.Left);
