@@ -161,7 +161,6 @@ namespace VelmeRa.Contents.Decode
         /// </summary>
         public static BlockHeader ReadHeader(string blkpath)
         {
-            BlockHeader header = new BlockHeader();
             using (MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(blkpath)))
             using (BinaryReader br = new BinaryReader(ms, TBCCommons.TBC_ENCODE))
             {
@@ -327,7 +326,7 @@ namespace VelmeRa.Contents.Decode
             if (string.IsNullOrEmpty(dispsize))
                 return System.Windows.Size.Empty;
             string[] wh = dispsize.Split(new char[] { '-' });
-            return new System.Windows.Size((double)int.Parse(wh[0]), (double)int.Parse(wh[1]));
+            return new System.Windows.Size(int.Parse(wh[0]), int.Parse(wh[1]));
         }
         
         private static byte[] Reverse(byte[] bytes)

@@ -111,7 +111,7 @@ namespace VelmeRa.Contents.Decode
         /// </summary>
         public void DrawPreWrite(DrawableBitmap solid, DrawableBitmap middle, DrawableBitmap cursor)
         {
-            int zero = 0, findex = -1;
+            int findex = -1;
             for(int i=0; i<this.PmdList.Count; ++i)
             {
                 if (this.PmdList[i].Time > 0)
@@ -123,9 +123,9 @@ namespace VelmeRa.Contents.Decode
 
             // This is skipped when the first frame already has a positive Time (findex -1), when
             // findex is 0, or when no frame has a positive Time (findex stays -1).
-            if (findex > zero)
+            if (findex > 0)
             {
-                this.DrawRange(solid, middle, cursor, zero, findex);
+                this.DrawRange(solid, middle, cursor, 0, findex);
                 this.PrewriteIndex = findex;
             }
         }
@@ -308,7 +308,7 @@ namespace VelmeRa.Contents.Decode
         /// </summary>
         private Rectangle GetCursorClip(PenMoveDataFrame data)
         {
-            var pcType = (PC_TYPE)((byte)data.Cursor);
+            var pcType = (PC_TYPE)data.Cursor;
 
             switch (data.Shape)
             {
