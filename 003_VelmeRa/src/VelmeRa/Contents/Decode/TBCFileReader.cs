@@ -485,14 +485,14 @@ namespace VelmeRa.Contents.Decode
 
             FileSequence fs = this.sequenceList[num];
 
-            var list1 = new List<Rect>(fs.AnswerRects);
+            var rects = new List<Rect>(fs.AnswerRects);
 
-            var list2 = new List<IList<int>>();
+            var groups = new List<IList<int>>();
             foreach (var item in fs.AnswerGroups) {
-                var list2_1 = new List<int>(item);
-                list2.Add(list2_1);
+                var group = new List<int>(item);
+                groups.Add(group);
             }
-            return new Tuple<IList<Rect>, IList<IList<int>>>(list1, list2);
+            return new Tuple<IList<Rect>, IList<IList<int>>>(rects, groups);
         }
 
         /// <summary>
@@ -526,11 +526,11 @@ namespace VelmeRa.Contents.Decode
             }
 
             var dataarea = this.controlResources[num];
-            var bgdata = new byte[dataarea.Length];
+            var data = new byte[dataarea.Length];
             this.RawStream.Seek(dataarea.Position, SeekOrigin.Begin);
-            this.RawStream.Read(bgdata, 0, dataarea.Length);
+            this.RawStream.Read(data, 0, dataarea.Length);
 
-            return bgdata;
+            return data;
         }
 
         /// <summary>
@@ -545,11 +545,11 @@ namespace VelmeRa.Contents.Decode
             }
 
             var dataarea = this.drawingResources[num];
-            var bgdata = new byte[dataarea.Length];
+            var data = new byte[dataarea.Length];
             this.RawStream.Seek(dataarea.Position, SeekOrigin.Begin);
-            this.RawStream.Read(bgdata, 0, dataarea.Length);
+            this.RawStream.Read(data, 0, dataarea.Length);
 
-            return bgdata;
+            return data;
         }
 
         /// <summary>
@@ -564,11 +564,11 @@ namespace VelmeRa.Contents.Decode
             }
 
             var dataarea = this.audioResources[num];
-            var bgdata = new byte[dataarea.Length];
+            var data = new byte[dataarea.Length];
             this.RawStream.Seek(dataarea.Position, SeekOrigin.Begin);
-            this.RawStream.Read(bgdata, 0, dataarea.Length);
+            this.RawStream.Read(data, 0, dataarea.Length);
 
-            return bgdata;
+            return data;
         }
         #endregion
 
