@@ -2241,26 +2241,26 @@ namespace VelmeRaPlayer.ViewModel
                 return;
             }
 
-            int hinum = 0;
+            int linkIndex = 0;
             for (int i = 1; i < urlGrid.ColumnDefinitions.Count; i += 2)
             {
                 for (int j = 1; j < urlGrid.RowDefinitions.Count - 1; j++)
                 {
-                    if (hinum < refURLs.Length && refURLs[hinum] != null && refURLs[hinum].Title != null && refURLs[hinum].Address != null)
+                    if (linkIndex < refURLs.Length && refURLs[linkIndex] != null && refURLs[linkIndex].Title != null && refURLs[linkIndex].Address != null)
                     {
                         double urlActualWidth = urlGrid.ColumnDefinitions[i].ActualWidth;
                         TextBlock refTB = new TextBlock();
                         refTB.Width = urlActualWidth;
                         refTB.VerticalAlignment = VerticalAlignment.Center;
                         refTB.TextTrimming = TextTrimming.CharacterEllipsis;
-                        refTB.Foreground = new SolidColorBrush(refURLs[hinum].Color);
+                        refTB.Foreground = new SolidColorBrush(refURLs[linkIndex].Color);
 
                         // Hyperlinkの作成
                         Hyperlink link = new Hyperlink();
                         link.Foreground = refTB.Foreground;
                         link.FontWeight = FontWeights.Bold;
-                        link.NavigateUri = new Uri(refURLs[hinum].Address);
-                        link.Inlines.Add(refURLs[hinum].Title + Environment.NewLine + refURLs[hinum].Address);
+                        link.NavigateUri = new Uri(refURLs[linkIndex].Address);
+                        link.Inlines.Add(refURLs[linkIndex].Title + Environment.NewLine + refURLs[linkIndex].Address);
                         link.RequestNavigate += Hyperlink_RequestNavigate;
                         link.MouseEnter += Hyperlink_MouseEnter;
                         link.MouseLeave += Hyperlink_MouseLeave;
@@ -2273,7 +2273,7 @@ namespace VelmeRaPlayer.ViewModel
                         Grid.SetRow(urlViewBox, j);
                         urlGrid.Children.Add(urlViewBox);
                     }
-                    hinum++;
+                    linkIndex++;
                 }
             }
         }
@@ -2424,9 +2424,9 @@ namespace VelmeRaPlayer.ViewModel
                         RenderTargetBitmap RTBmp = new RenderTargetBitmap((int)scaleRect.Width,
                                                                           (int)scaleRect.Height,
                                                                           96, 96, PixelFormats.Pbgra32);
-                        int num1 = i * interval;
-                        int num2 = num1 + interval;
-                        tbsvDrawer.DrawRange(drawTemp, null, null, num1, num2);
+                        int rangeStart = i * interval;
+                        int rangeEnd = rangeStart + interval;
+                        tbsvDrawer.DrawRange(drawTemp, null, null, rangeStart, rangeEnd);
                         // ビットマップにシークプレビューを結合する
                         DrawingVisual drawingVisual = new DrawingVisual();
                         using (DrawingContext drawingContext = drawingVisual.RenderOpen())
@@ -2465,20 +2465,20 @@ namespace VelmeRaPlayer.ViewModel
         /// <summary>
         /// 再生開始時の処理
         /// </summary>
-        /// <param name="num"></param>
+        /// <param name="blockNum"></param>
         /// <returns></returns>
-        private bool VelmeRaPlayBegin(int num)
+        private bool VelmeRaPlayBegin(int blockNum)
         {
             IsWaiting = true;
             TBPState = PlaybackState.None;
-            tbp_Plynum = num;
+            tbp_Plynum = blockNum;
 
-            SetBackImage(num);
-            SetOperation(num);
+            SetBackImage(blockNum);
+            SetOperation(blockNum);
             seekPrevNum = string.Empty;
             seekPrevMax = 0;
-            SetPlaySound(num);
-            SetHandDraw(num);
+            SetPlaySound(blockNum);
+            SetHandDraw(blockNum);
 
             LinkName = string.Empty;
             LinkAddress = string.Empty;
@@ -2486,11 +2486,11 @@ namespace VelmeRaPlayer.ViewModel
             switch (tbpPlayType)
             {
                 case PlayType.TBO:
-                    BlockCounter = string.Format("[{0:D2}/{1:D2}]", num + 1, tb_File.BlockCount);
+                    BlockCounter = string.Format("[{0:D2}/{1:D2}]", blockNum + 1, tb_File.BlockCount);
                     break;
 
                 case PlayType.TBC:
-                    BlockCounter = string.Format("[{0:D2}/{1:D2}]", num + 1, tbcFReader.BlockCount);
+                    BlockCounter = string.Format("[{0:D2}/{1:D2}]", blockNum + 1, tbcFReader.BlockCount);
                     break;
             }
             if (viewFit)
@@ -2503,9 +2503,9 @@ namespace VelmeRaPlayer.ViewModel
         /// <summary>
         /// 指定ブロック番号に移動する処理
         /// </summary>
-        /// <param name="num"></param>
+        /// <param name="blockNum"></param>
         /// <returns></returns>
-        private bool VelmeRaPlayChange(int num)
+        private bool VelmeRaPlayChange(int blockNum)
         {
             #region 初期確認、待機状態変更
             int counter = 0;
@@ -2519,18 +2519,18 @@ namespace VelmeRaPlayer.ViewModel
                     counter = tbcFReader.BlockCount;
                     break;
             }
-            if (!(num >= 0 && num <= counter))
+            if (!(blockNum >= 0 && blockNum <= counter))
             {
                 return false;
             }
-            if (num == tbp_Plynum)
+            if (blockNum == tbp_Plynum)
             {
                 // 同一番号の場合は走らせない
                 return false;
             }
 
             IsWaiting = true;
-            tbp_Plynum = num;
+            tbp_Plynum = blockNum;
             #endregion
             #region 描画要素のリセット
             // 読み込みファイルを含む各種クラスの初期化
@@ -2547,7 +2547,7 @@ namespace VelmeRaPlayer.ViewModel
                 tbp_PenRTBmp.Clear();
             }
 
-            SetBackImage(num);
+            SetBackImage(blockNum);
 
             // バインディングより前に強制ガベージコレクションを行っておく
             GC.Collect();
@@ -2570,18 +2570,18 @@ namespace VelmeRaPlayer.ViewModel
 
             #endregion
 
-            if (num < counter)
+            if (blockNum < counter)
             {
                 #region ブロック情報がある場合の処理
-                SetOperation(num);
+                SetOperation(blockNum);
 
                 if (URLVisible == Visibility.Visible)
                 {
                     URLVisible = Visibility.Hidden;
                 }
 
-                SetPlaySound(num);
-                SetHandDraw(num);
+                SetPlaySound(blockNum);
+                SetHandDraw(blockNum);
 
                 // ガベージコレクションを最後に行っておく
                 GC.Collect();
@@ -2596,11 +2596,11 @@ namespace VelmeRaPlayer.ViewModel
                 switch (tbpPlayType)
                 {
                     case PlayType.TBO:
-                        BlockCounter = string.Format("[{0:D2}/{1:D2}]", num + 1, tb_File.BlockCount);
+                        BlockCounter = string.Format("[{0:D2}/{1:D2}]", blockNum + 1, tb_File.BlockCount);
                         break;
 
                     case PlayType.TBC:
-                        BlockCounter = string.Format("[{0:D2}/{1:D2}]", num + 1, tbcFReader.BlockCount);
+                        BlockCounter = string.Format("[{0:D2}/{1:D2}]", blockNum + 1, tbcFReader.BlockCount);
                         break;
                 }
                 #endregion // ブロック情報がある場合の処理
@@ -2655,12 +2655,12 @@ namespace VelmeRaPlayer.ViewModel
         /// 背景画像のセットアップ
         /// </summary>
         /// <returns></returns>
-        private bool SetBackImage(int num)
+        private bool SetBackImage(int blockNum)
         {
             switch (tbpPlayType)
             {
                 case PlayType.TBO:
-                    Stream bgres = tb_File.GetBackgroundResource(num);
+                    Stream bgres = tb_File.GetBackgroundResource(blockNum);
                     BackImage = ImageExchanger.GetImageFileIgnoreDPI(bgres);
                     bgres.Dispose();
                     bgres = null;
@@ -2670,7 +2670,7 @@ namespace VelmeRaPlayer.ViewModel
                     break;
 
                 case PlayType.TBC:
-                    ResourceName resourceName = tbcFReader.GetResourceName(num);
+                    ResourceName resourceName = tbcFReader.GetResourceName(blockNum);
                     bool isVideo = false;
                     string backExt = string.Empty;
                     if (!string.IsNullOrEmpty(resourceName.Background))
@@ -2678,7 +2678,7 @@ namespace VelmeRaPlayer.ViewModel
                         backExt = Path.GetExtension(resourceName.Background).ToLower();
                         isVideo = tbpCommon.VIDEO_EXTENSIONS.Contains(backExt);
                     }
-                    Size dispSize = tbcFReader.GetDisplaySize(num);
+                    Size dispSize = tbcFReader.GetDisplaySize(blockNum);
 
                     if (isVideo)
                     {
@@ -2689,7 +2689,7 @@ namespace VelmeRaPlayer.ViewModel
                         // 動画などの連続データの場合
                         string tempName = Path.ChangeExtension(Path.GetRandomFileName(), backExt);
                         string tempPath = Path.Combine(Path.GetTempPath(), tempName);
-                        File.WriteAllBytes(tempPath, tbcFReader.GetBackgroundData(num));
+                        File.WriteAllBytes(tempPath, tbcFReader.GetBackgroundData(blockNum));
                         BackgroundMedia.Source = new Uri(tempPath);
 
                         DisplaySize = Size.Empty;
@@ -2713,7 +2713,7 @@ namespace VelmeRaPlayer.ViewModel
                     else
                     {
                         // 動画を含まないファイルの場合
-                        Stream background = tbcFReader.GetBackgroundResource(num);
+                        Stream background = tbcFReader.GetBackgroundResource(blockNum);
                         BackImage = ImageExchanger.GetImageFileIgnoreDPI(background);
                         background.Dispose();
                         background = null;
@@ -2758,9 +2758,9 @@ namespace VelmeRaPlayer.ViewModel
         /// <summary>
         /// 教材コンテンツの制御情報を用意する
         /// </summary>
-        /// <param name="num"></param>
+        /// <param name="blockNum"></param>
         /// <returns></returns>
-        private bool SetOperation(int num)
+        private bool SetOperation(int blockNum)
         {
             if (tbcOperator != null)
             {
@@ -2769,9 +2769,9 @@ namespace VelmeRaPlayer.ViewModel
             switch (tbpPlayType)
             {
                 case PlayType.TBC:
-                    if (tbcFReader.GetShowTime(num) <= 0)
+                    if (tbcFReader.GetShowTime(blockNum) <= 0)
                     {
-                        IList<BackControlDataFrame> controls = tbcFReader.GetControlResource(num);
+                        IList<BackControlDataFrame> controls = tbcFReader.GetControlResource(blockNum);
                         if (controls != null)
                         {
                             tbcOperator = new TBCOperator(controls);
@@ -2793,7 +2793,7 @@ namespace VelmeRaPlayer.ViewModel
         /// 音声データの準備
         /// </summary>
         /// <returns></returns>
-        private bool SetPlaySound(int num)
+        private bool SetPlaySound(int blockNum)
         {
             if (win8Later)
             {
@@ -2843,37 +2843,37 @@ namespace VelmeRaPlayer.ViewModel
                 case PlayType.TBO:
                     if (win8Later)
                     {
-                        string playExt = tb_File.GetResourceName(num).Audio;
+                        string playExt = tb_File.GetResourceName(blockNum).Audio;
                         if (string.IsNullOrEmpty(playExt))
                         {
                             playExt = "tbo.mp3";
                         }
-                        tbp_MFPlayer.LoadMedia(tb_File.GetAudioResource(num), playExt);
+                        tbp_MFPlayer.LoadMedia(tb_File.GetAudioResource(blockNum), playExt);
                     }
                     else
                     {
-                        tbp_Audio.Open(new Uri(tb_File.GetSoundPathResource(num)));
+                        tbp_Audio.Open(new Uri(tb_File.GetSoundPathResource(blockNum)));
                     }
                     break;
 
                 case PlayType.TBC:
                     if (win8Later)
                     {
-                        ResourceName rsName = tbcFReader.GetResourceName(num);
+                        ResourceName rsName = tbcFReader.GetResourceName(blockNum);
                         string audioExt = rsName.Audio;
                         if (string.IsNullOrEmpty(audioExt))
                         {
                             audioExt = "tbc.mp3";
                         }
-                        tbp_MFPlayer.LoadMedia(tbcFReader.GetAudioResource(num), audioExt);
+                        tbp_MFPlayer.LoadMedia(tbcFReader.GetAudioResource(blockNum), audioExt);
                     }
                     else
                     {
                         string tempName = Path.GetRandomFileName();
-                        ResourceName rsName = tbcFReader.GetResourceName(num);
+                        ResourceName rsName = tbcFReader.GetResourceName(blockNum);
                         tempName = Path.ChangeExtension(tempName, Path.GetExtension(rsName.Audio).ToLower());
                         string tempPath = Path.Combine(Path.GetTempPath(), tempName);
-                        File.WriteAllBytes(tempPath, tbcFReader.GetAudioData(num));
+                        File.WriteAllBytes(tempPath, tbcFReader.GetAudioData(blockNum));
                         tbp_Audio.Open(new Uri(tempPath));
                     }
                     break;
@@ -2885,9 +2885,9 @@ namespace VelmeRaPlayer.ViewModel
         /// <summary>
         /// 描画用クラスの実体の初期化
         /// </summary>
-        /// <param name="num"></param>
+        /// <param name="blockNum"></param>
         /// <returns></returns>
-        private bool SetHandDraw(int num)
+        private bool SetHandDraw(int blockNum)
         {
             // 背景OFFで描画がない他のブロックに進んだとき描画レイヤーが表示され続けるのを避ける
             System.Drawing.Size dwSize = BackSize;
@@ -2896,11 +2896,11 @@ namespace VelmeRaPlayer.ViewModel
                 case PlayType.TBO:
                     if (tb_Draw == null)
                     {
-                        tb_Draw = new TBCDrawer(tb_File.GetDrawingResource(num), dwSize);
+                        tb_Draw = new TBCDrawer(tb_File.GetDrawingResource(blockNum), dwSize);
                     }
                     else
                     {
-                        tb_Draw = new TBCDrawer(tb_File.GetDrawingResource(num), dwSize);
+                        tb_Draw = new TBCDrawer(tb_File.GetDrawingResource(blockNum), dwSize);
                     }
                     break;
 
@@ -2909,7 +2909,7 @@ namespace VelmeRaPlayer.ViewModel
                     {
                         tbcDrawer = null;
                     }
-                    IList<PenMoveDataFrame> dFrames = tbcFReader.GetDrawingResource(num);
+                    IList<PenMoveDataFrame> dFrames = tbcFReader.GetDrawingResource(blockNum);
                     if (dFrames != null)
                     {
                         tbcDrawer = new TBCDrawer(dFrames, dwSize);
@@ -3666,7 +3666,7 @@ namespace VelmeRaPlayer.ViewModel
             }
 
             #region 遷移先の番号を指定
-            int num = tbp_Plynum - 1;
+            int targetNum = tbp_Plynum - 1;
             if (tbpPlayType == PlayType.TBC)
             {
                 BlockCategory category = tbcFReader.GetBlockCategory(tbp_Plynum);
@@ -3674,43 +3674,43 @@ namespace VelmeRaPlayer.ViewModel
                 {
                     if (answerBlkList.Count > 0)
                     {
-                        if (!answerBlkList.Contains(num + 1))
+                        if (!answerBlkList.Contains(targetNum + 1))
                         {
-                            num = GetPreviousOtherAnswerNum(tbp_Plynum);
+                            targetNum = GetPreviousOtherAnswerNum(tbp_Plynum);
                             answerBlkList.Clear();
                         }
                     }
                     else
                     {
-                        num = GetPreviousOtherAnswerNum(tbp_Plynum);
+                        targetNum = GetPreviousOtherAnswerNum(tbp_Plynum);
                     }
                 }
                 else
                 {
-                    category = tbcFReader.GetBlockCategory(num);
+                    category = tbcFReader.GetBlockCategory(targetNum);
                     if (category != BlockCategory.None && (category & BlockCategory.Answer) == BlockCategory.Answer)
                     {
-                        num = GetPreviousOtherAnswerNum(num);
+                        targetNum = GetPreviousOtherAnswerNum(targetNum);
                     }
                 }
             }
             #endregion
 
-            VelmeRaPlayChange(num);
+            VelmeRaPlayChange(targetNum);
         }
-        private int GetPreviousOtherAnswerNum(int num)
+        private int GetPreviousOtherAnswerNum(int blockNum)
         {
-            int tmp = num - 1;
+            int prevNum = blockNum - 1;
             do
             {
-                BlockCategory category = tbcFReader.GetBlockCategory(tmp);
+                BlockCategory category = tbcFReader.GetBlockCategory(prevNum);
                 if (category == BlockCategory.None || (category & BlockCategory.Answer) != BlockCategory.Answer)
                 {
                     break;
                 }
-                tmp--;
-            } while (tmp > 0);
-            return tmp;
+                prevNum--;
+            } while (prevNum > 0);
+            return prevNum;
         }
 
         /// <summary>
@@ -3724,7 +3724,7 @@ namespace VelmeRaPlayer.ViewModel
             }
 
             #region 遷移先の番号を指定
-            int num = tbp_Plynum + 1;
+            int targetNum = tbp_Plynum + 1;
             if (tbpPlayType == PlayType.TBC)
             {
                 BlockCategory category = tbcFReader.GetBlockCategory(tbp_Plynum);
@@ -3737,35 +3737,35 @@ namespace VelmeRaPlayer.ViewModel
                 {
                     if (answerBlkList.Count > 0)
                     {
-                        if (!answerBlkList.Contains(num + 1))
+                        if (!answerBlkList.Contains(targetNum + 1))
                         {
-                            num = GetNextOtherAnswerNum(tbp_Plynum);
+                            targetNum = GetNextOtherAnswerNum(tbp_Plynum);
                             answerBlkList.Clear();
                         }
                     }
                     else
                     {
-                        num = GetNextOtherAnswerNum(tbp_Plynum);
+                        targetNum = GetNextOtherAnswerNum(tbp_Plynum);
                     }
                 }
             }
             #endregion
 
-            VelmeRaPlayChange(num);
+            VelmeRaPlayChange(targetNum);
         }
-        private int GetNextOtherAnswerNum(int num)
+        private int GetNextOtherAnswerNum(int blockNum)
         {
-            int tmp = num + 1;
+            int nextNum = blockNum + 1;
             do
             {
-                BlockCategory category = tbcFReader.GetBlockCategory(tmp);
+                BlockCategory category = tbcFReader.GetBlockCategory(nextNum);
                 if (category == BlockCategory.None || (category & BlockCategory.Answer) != BlockCategory.Answer)
                 {
                     break;
                 }
-                tmp++;
-            } while (tmp < tbcFReader.BlockCount);
-            return tmp;
+                nextNum++;
+            } while (nextNum < tbcFReader.BlockCount);
+            return nextNum;
         }
 
         /// <summary>
@@ -3792,16 +3792,16 @@ namespace VelmeRaPlayer.ViewModel
         /// </summary>
         public void SettingUpdate()
         {
-            bool suc = false;
+            bool failed = false;
             string chkstr = string.Empty;
             chkstr = tbp_settings.GetSetting("View", "BGFit", string.Empty);
             if (!string.IsNullOrEmpty(chkstr)) { viewFit = Convert.ToBoolean(chkstr); }
-            else { suc = true; }
+            else { failed = true; }
             chkstr = tbp_settings.GetSetting("View", "Seek", string.Empty);
             if (!string.IsNullOrEmpty(chkstr)) { seekDisplay = Convert.ToBoolean(chkstr); }
-            else { suc = true; }
+            else { failed = true; }
 
-            if (suc)
+            if (failed)
             {
                 SpecialState = Application.Current.TryFindResource("misupfailed") as string;
             }
@@ -3885,10 +3885,10 @@ namespace VelmeRaPlayer.ViewModel
         {
             if (PlayerStyle == WindowStyle.None && e.ChangedButton == MouseButton.Left)
             {
-                Point pressPoint2 = e.GetPosition(sender as Grid);
-                if (Math.Abs(pressPoint.X - pressPoint2.X) >= 30d)
+                Point releasePoint = e.GetPosition(sender as Grid);
+                if (Math.Abs(pressPoint.X - releasePoint.X) >= 30d)
                 {
-                    if (pressPoint.X - pressPoint2.X < 0d)
+                    if (pressPoint.X - releasePoint.X < 0d)
                     {
                         PreviousBlock();
                     }
@@ -4306,8 +4306,8 @@ namespace VelmeRaPlayer.ViewModel
         /// <param name="type"></param>
         public void ComponentOutput(string type)
         {
-            bool blow, clow, dlow, mlow;
-            blow = clow = dlow = mlow = true;
+            bool backOk, ctrlOk, drawOk, soundOk;
+            backOk = ctrlOk = drawOk = soundOk = true;
 
             switch (tbpPlayType)
             {
@@ -4329,19 +4329,19 @@ namespace VelmeRaPlayer.ViewModel
 
                     if (type == "back" || type == "all")
                     {
-                        blow = tb_File.PutBackgroundResources(tbdpath, false);
+                        backOk = tb_File.PutBackgroundResources(tbdpath, false);
                     }
                     if (type == "ctrl")
                     {
-                        clow = false;
+                        ctrlOk = false;
                     }
                     if (type == "draw" || type == "all")
                     {
-                        dlow = tb_File.PutDrawingResources(tbdpath, false);
+                        drawOk = tb_File.PutDrawingResources(tbdpath, false);
                     }
                     if (type == "sound" || type == "all")
                     {
-                        mlow = tb_File.PutSoundResources(tbdpath, false);
+                        soundOk = tb_File.PutSoundResources(tbdpath, false);
                     }
                     break;
 
@@ -4382,7 +4382,7 @@ namespace VelmeRaPlayer.ViewModel
                         }
                         catch (Exception)
                         {
-                            blow = false;
+                            backOk = false;
                         }
                     }
                     if (type == "ctrl" || type == "all")
@@ -4400,7 +4400,7 @@ namespace VelmeRaPlayer.ViewModel
                         }
                         catch (Exception)
                         {
-                            clow = false;
+                            ctrlOk = false;
                         }
                     }
                     if (type == "draw" || type == "all")
@@ -4415,7 +4415,7 @@ namespace VelmeRaPlayer.ViewModel
                         }
                         catch (Exception)
                         {
-                            dlow = false;
+                            drawOk = false;
                         }
                     }
                     if (type == "sound" || type == "all")
@@ -4430,7 +4430,7 @@ namespace VelmeRaPlayer.ViewModel
                         }
                         catch (Exception)
                         {
-                            mlow = false;
+                            soundOk = false;
                         }
                     }
                     break;
@@ -4438,7 +4438,7 @@ namespace VelmeRaPlayer.ViewModel
                 case PlayType.NONE:
                     return;
             }
-            if (blow && clow && dlow && mlow)
+            if (backOk && ctrlOk && drawOk && soundOk)
             {
                 tbpMessage.ShowMessage(Application.Current.TryFindResource("dresourceok") as string, string.Empty);
             }
@@ -4480,14 +4480,14 @@ namespace VelmeRaPlayer.ViewModel
             Point point = e.GetPosition(slider);
             if (seekDisplay)
             {
-                int num = Math.Max((int)(point.X / slider.ActualWidth * seekPrevMax), 0);
-                if (num < seekPrevMax && seekviewList != null && seekviewList.Count > 0 &&
-                    seekviewList[num] != null)
+                int previewIndex = Math.Max((int)(point.X / slider.ActualWidth * seekPrevMax), 0);
+                if (previewIndex < seekPrevMax && seekviewList != null && seekviewList.Count > 0 &&
+                    seekviewList[previewIndex] != null)
                 {
-                    if (num.ToString() != seekPrevNum)
+                    if (previewIndex.ToString() != seekPrevNum)
                     {
-                        SeekView = seekviewList[num];
-                        seekPrevNum = num.ToString();
+                        SeekView = seekviewList[previewIndex];
+                        seekPrevNum = previewIndex.ToString();
                     }
                 }
             }
