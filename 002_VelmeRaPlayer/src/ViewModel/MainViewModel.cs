@@ -2317,7 +2317,7 @@ namespace VelmeRaPlayer.ViewModel
             if (link != null)
             {
                 SolidColorBrush brush = link.Foreground as SolidColorBrush;
-                ushort max = Math.Max((ushort)Math.Max(brush.Color.R, brush.Color.G), brush.Color.B);
+                ushort max = Math.Max(Math.Max(brush.Color.R, brush.Color.G), brush.Color.B);
                 ushort min = Math.Min(brush.Color.R, brush.Color.G);
                 min = Math.Min(min, brush.Color.B);
                 ushort totalval = (ushort)(max + min);
@@ -2413,7 +2413,7 @@ namespace VelmeRaPlayer.ViewModel
 
                     int interval = numPoints / max;
 
-                    double ratio = Math.Max((double)bitmap.PixelWidth / 120d, (double)bitmap.PixelHeight / 90d);
+                    double ratio = Math.Max(bitmap.PixelWidth / 120d, bitmap.PixelHeight / 90d);
                     Rect scaleRect = new Rect(0, 0, bitmap.Width / ratio, bitmap.Height / ratio);
 
                     DrawableBitmap drawTemp = new DrawableBitmap(bitmap.PixelWidth,
@@ -3448,7 +3448,7 @@ namespace VelmeRaPlayer.ViewModel
                     // 描画レイヤーがない場合は動画のサイズにあわせる
                     if (DrawImage == null && showtime == 0)
                     {
-                        Drawing.Size dwSize = new Drawing.Size((int)player.NaturalVideoWidth, (int)player.NaturalVideoHeight);
+                        Drawing.Size dwSize = new Drawing.Size(player.NaturalVideoWidth, player.NaturalVideoHeight);
                         DrawSetup(dwSize);
                     }
                 }
