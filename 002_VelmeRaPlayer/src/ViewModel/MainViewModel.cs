@@ -1693,7 +1693,7 @@ namespace VelmeRaPlayer.ViewModel
             // スケーリングを考慮したウインドウサイズの取得
             float dpi;
             using (var graphics = Drawing.Graphics.FromHwnd(new WindowInteropHelper(Application.Current.MainWindow).Handle))
-                dpi = (int)graphics.DpiX / 96f;
+                dpi = (int)graphics.DpiX / TBCDrawer.DPI_DEFAULT;
             if (dpi != 1f)
             {
                 working = new Drawing.Rectangle()
@@ -2362,26 +2362,26 @@ namespace VelmeRaPlayer.ViewModel
         {
             SeekViewClear();
 
-            if (duration <= 5000d)
+            if (duration <= SettingData.TBP_SEEK_SHORTTIME)
             {
                 // 5秒未満
-                seekPrevMax = 0;
+                seekPrevMax = SettingData.TBP_SEEK_NONE;
                 return;
             }
-            if (duration <= 300000d)
+            if (duration <= SettingData.TBP_SEEK_MIDDLETIME)
             {
                 // 5分未満
-                seekPrevMax = 60;
+                seekPrevMax = SettingData.TBP_SEEK_SHORT;
             }
-            else if (duration <= 1800000d)
+            else if (duration <= SettingData.TBP_SEEK_LONGTIME)
             {
                 // 30分未満
-                seekPrevMax = 120;
+                seekPrevMax = SettingData.TBP_SEEK_MIDDLE;
             }
             else
             {
                 // それ以上
-                seekPrevMax = 180;
+                seekPrevMax = SettingData.TBP_SEEK_LONG;
             }
 
             // The worker takes the block and frame count of this call; the UI thread may change both.
@@ -2423,7 +2423,7 @@ namespace VelmeRaPlayer.ViewModel
                     {
                         RenderTargetBitmap RTBmp = new RenderTargetBitmap((int)scaleRect.Width,
                                                                           (int)scaleRect.Height,
-                                                                          96, 96, PixelFormats.Pbgra32);
+                                                                          TBCDrawer.DPI_DEFAULT, TBCDrawer.DPI_DEFAULT, PixelFormats.Pbgra32);
                         int rangeStart = i * interval;
                         int rangeEnd = rangeStart + interval;
                         tbsvDrawer.DrawRange(drawTemp, null, null, rangeStart, rangeEnd);
@@ -3905,12 +3905,12 @@ namespace VelmeRaPlayer.ViewModel
         {
             switch (gesType)
             {
-                case 5: FullScreen(); break;
-                case 1: PlayPause(); break;
-                case 2: Stop(); break;
-                case 4: NextBlock(); break;
-                case 3: PreviousBlock(); break;
-                case 0:
+                case MouseSetting.GES_FULLWIN: FullScreen(); break;
+                case MouseSetting.GES_PLAYPAUSE: PlayPause(); break;
+                case MouseSetting.GES_STOP: Stop(); break;
+                case MouseSetting.GES_NEXTBLOCK: NextBlock(); break;
+                case MouseSetting.GES_PREBLOCK: PreviousBlock(); break;
+                case MouseSetting.GES_NOTHING:
                 default: break;
             }
         }
