@@ -215,22 +215,22 @@ namespace VelmeRa
 
         public Point GetPoint()
         {
-            return new Point((double)X, (double)Y);
+            return new Point(X, Y);
         }
 
         public System.Drawing.Point GetPointDraw()
         {
-            return new System.Drawing.Point((int)X, (int)Y);
+            return new System.Drawing.Point(X, Y);
         }
 
         public Size GetSize()
         {
-            return new Size((double)Width, (double)Height);
+            return new Size(Width, Height);
         }
 
         public System.Drawing.Size GetSizeDraw()
         {
-            return new System.Drawing.Size((int)Width, (int)Height);
+            return new System.Drawing.Size(Width, Height);
         }
 
         public override bool Equals(object obj)
@@ -239,24 +239,23 @@ namespace VelmeRa
             {
                 return false;
             }
-            PenMoveDataFrame x = (PenMoveDataFrame)obj;
-            DataType type = Type;
-            switch (type)
+            PenMoveDataFrame other = (PenMoveDataFrame)obj;
+            switch (Type)
             {
                 case DataType.None:
-                    if (Type == x.Type)
+                    if (Type == other.Type)
                     {
                         return true;
                     }
                     break;
                 case DataType.TBO:
-                    if (Type == x.Type && x.X == X && x.Y == Y && x.Command == Command)
+                    if (Type == other.Type && other.X == X && other.Y == Y && other.Command == Command)
                     {
                         return true;
                     }
                     break;
                 case DataType.TBC:
-                    if (Type == x.Type && X == x.X && Y == x.Y && Color == x.Color && Width == x.Width && Height == x.Height && Shape == x.Shape && Cursor == x.Cursor && State == x.State)
+                    if (Type == other.Type && X == other.X && Y == other.Y && Color == other.Color && Width == other.Width && Height == other.Height && Shape == other.Shape && Cursor == other.Cursor && State == other.State)
                     {
                         return true;
                     }
@@ -403,33 +402,33 @@ namespace VelmeRa
                 switch (cate)
                 {
                     case Object.TBOCategory.Common:
-                        foreach (string ex in Object.TBOCommons.TBO_EXTENSIONS)
+                        foreach (string ext in Object.TBOCommons.TBO_EXTENSIONS)
                         {
-                            filter += "*" + ex + ";";
+                            filter += "*" + ext + ";";
                         }
                         break;
                     case Object.TBOCategory.Local:
-                        foreach (string ex in Object.TBOCommons.TBOL_EXTENSIONS)
+                        foreach (string ext in Object.TBOCommons.TBOL_EXTENSIONS)
                         {
-                            filter += "*" + ex + ";";
+                            filter += "*" + ext + ";";
                         }
                         break;
                     case Object.TBOCategory.Global:
-                        foreach (string ex in Object.TBOCommons.TBOG_EXTENSIONS)
+                        foreach (string ext in Object.TBOCommons.TBOG_EXTENSIONS)
                         {
-                            filter += "*" + ex + ";";
+                            filter += "*" + ext + ";";
                         }
                         break;
                     case Object.TBOCategory.Media:
-                        foreach (string ex in Object.TBOCommons.TBOM_EXTENSIONS)
+                        foreach (string ext in Object.TBOCommons.TBOM_EXTENSIONS)
                         {
-                            filter += "*" + ex + ";";
+                            filter += "*" + ext + ";";
                         }
                         break;
                     case Object.TBOCategory.Package:
-                        foreach (string ex in Object.TBOCommons.TBOP_EXTENSIONS)
+                        foreach (string ext in Object.TBOCommons.TBOP_EXTENSIONS)
                         {
-                            filter += "*" + ex + ";";
+                            filter += "*" + ext + ";";
                         }
                         break;
                 }
