@@ -564,7 +564,7 @@ namespace VelmeRa
 
                     for (int i = 0; i < length; i += 8)
                     {
-                        drawing_points.Add(new PointF(from.X + (float)2, min_y + i + 2));
+                        drawing_points.Add(new PointF(from.X + 2, min_y + i + 2));
                         // The final partial period stops at the centre line once fewer than 4 px
                         // remain. For a length of 10: i = 0 gives a full period to 8, then i = 8
                         // gives 10 < 12, so the line ends at 12, overshooting the end by up to 2
@@ -574,7 +574,7 @@ namespace VelmeRa
                             drawing_points.Add(new PointF(from.X, min_y + i + 4));
                             break;
                         }
-                        drawing_points.Add(new PointF(from.X - (float)2, min_y + i + 6));
+                        drawing_points.Add(new PointF(from.X - 2, min_y + i + 6));
                         drawing_points.Add(new PointF(from.X, min_y + i + 8));
                     }
 
@@ -631,7 +631,7 @@ namespace VelmeRa
                     float length_y = Math.Abs(from.Y - to.Y);
                     // For a diagonal, the wave is built vertically at the true length and then
                     // rotated into place. For a 30 x 40 drag the length is 50.
-                    int length = (int)Math.Round(Math.Sqrt(Math.Pow((double)length_x, 2) + Math.Pow((double)length_y, 2)));
+                    int length = (int)Math.Round(Math.Sqrt(Math.Pow(length_x, 2) + Math.Pow(length_y, 2)));
                     if (length == 0)
                     {
                         this.DrawingBitmap.Unlock();
