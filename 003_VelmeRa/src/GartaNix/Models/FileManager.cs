@@ -700,9 +700,7 @@ namespace GartaNix.Models
                 rname = Path.ChangeExtension(rname, Path.GetExtension(basepath));
 
             // Example: basepath "x.wav" gives a path such as "%TEMP%\\abcd1234.wav".
-            var tmp = Path.Combine(Path.GetTempPath(), rname);
-
-            return tmp;
+            return Path.Combine(Path.GetTempPath(), rname);
         }
 
         /// <summary>
@@ -718,9 +716,7 @@ namespace GartaNix.Models
             string dir = Path.GetDirectoryName(basepath)!;
             string ext = Path.GetExtension(basepath);
 
-            string newpath = Path.Combine(dir, name + ext);
-
-            return newpath;
+            return Path.Combine(dir, name + ext);
         }
 
         /// <summary>
