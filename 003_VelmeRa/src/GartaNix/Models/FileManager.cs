@@ -285,30 +285,30 @@ namespace GartaNix.Models
         /// <returns></returns>
         internal static string SaveAsFile(string title, string name, string folder, string filter = "")
         {
-            Forms.SaveFileDialog ofd = new Forms.SaveFileDialog();
+            Forms.SaveFileDialog sfd = new Forms.SaveFileDialog();
 
             // ファイル指定ダイアログを開く
-            ofd.Title = title;
+            sfd.Title = title;
 
             // ディレクトリ指定が有効なら設定
             if (!string.IsNullOrEmpty(folder))
             {
                 // InitialDirectory is left at the dialog default when folder is empty.
-                ofd.InitialDirectory = folder;
+                sfd.InitialDirectory = folder;
             }
 
             // フィルターがあったら設定
             if (!string.IsNullOrEmpty(filter))
             {
-                ofd.Filter = filter;
+                sfd.Filter = filter;
             }
 
             // 名称
-            ofd.FileName = name;
+            sfd.FileName = name;
 
             // ファイルを開く
-            if (ofd.ShowDialog() == Forms.DialogResult.OK)
-                return ofd.FileName;
+            if (sfd.ShowDialog() == Forms.DialogResult.OK)
+                return sfd.FileName;
 
             // Cancel returns an empty string.
             return string.Empty;
@@ -560,7 +560,7 @@ namespace GartaNix.Models
             if (!Directory.Exists(dir))
                 return true;
 
-            bool check = true;
+            bool allDeleted = true;
 
             // Only files directly in the folder are removed; subfolders and their contents stay.
             var files = new DirectoryInfo(dir).GetFiles();
@@ -574,10 +574,10 @@ namespace GartaNix.Models
                 {
                     // A file that fails to delete does not stop the loop, so as many files as
                     // possible are removed.
-                    check = false;
+                    allDeleted = false;
                 }
             }
-            return check;
+            return allDeleted;
         }
 
         /// <summary>
