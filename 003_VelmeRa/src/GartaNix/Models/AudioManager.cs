@@ -64,50 +64,50 @@ namespace GartaNix.Models
 
                     bool dataFlag = false;
                     int cnt = 0;
-                    string tmpStr = "";
+                    string letter = "";
                     // Letter-matching states: cnt counts the letters of "data" matched so far. A
                     // 'd' that breaks a match restarts at 1, so "ddata" is still found.
                     for (int i = 0; i < reader.BaseStream.Length; i++)
                     {
-                        tmpStr = System.Text.Encoding.ASCII.GetString(reader.ReadBytes(1));
+                        letter = System.Text.Encoding.ASCII.GetString(reader.ReadBytes(1));
 
                         switch (cnt)
                         {
                             case 1:
-                                if (tmpStr.ToLower() == "a")
+                                if (letter.ToLower() == "a")
                                 {
                                     cnt++;
                                 }
                                 else
                                 {
-                                    cnt = tmpStr.ToUpper() == "D" ? 1 : 0;
+                                    cnt = letter.ToUpper() == "D" ? 1 : 0;
                                 }
 
                                 break;
                             case 2:
-                                if (tmpStr.ToLower() == "t")
+                                if (letter.ToLower() == "t")
                                 {
                                     cnt++;
                                 }
                                 else
                                 {
-                                    cnt = tmpStr.ToUpper() == "D" ? 1 : 0;
+                                    cnt = letter.ToUpper() == "D" ? 1 : 0;
                                 }
 
                                 break;
                             case 3:
-                                if (tmpStr.ToLower() == "a")
+                                if (letter.ToLower() == "a")
                                 {
                                     dataFlag = true;
                                 }
                                 else
                                 {
-                                    cnt = tmpStr.ToUpper() == "D" ? 1 : 0;
+                                    cnt = letter.ToUpper() == "D" ? 1 : 0;
                                 }
 
                                 break;
                             default:
-                                cnt = tmpStr.ToLower() == "d" ? 1 : 0;
+                                cnt = letter.ToLower() == "d" ? 1 : 0;
                                 break;
                         }
 
@@ -118,8 +118,8 @@ namespace GartaNix.Models
                             wavObj.dataChankSize = System.BitConverter.ToInt32(reader.ReadBytes(4), 0);
                             // sampleRate times blockSize gives bytes per second: 44100 Hz, 4-byte
                             // blocks and 1,764,000 data bytes come to 1000 ms.
-                            int dataSPS = wavObj.sampleRate * wavObj.blockSize;
-                            wavObj.PlayTimeMs = (int)(((double)wavObj.dataChankSize / (double)dataSPS) * 1000);
+                            int bytesPerSecond = wavObj.sampleRate * wavObj.blockSize;
+                            wavObj.PlayTimeMs = (int)(((double)wavObj.dataChankSize / bytesPerSecond) * 1000);
                             break;
                         }
                     }
@@ -183,7 +183,7 @@ namespace GartaNix.Models
         /// </summary>
         internal static double GetMp3DurationTime(byte[] mp3Data)
         {
-            List<int> list = new List<int>();
+            List<int> bitrates = new List<int>();
             int total = mp3Data.Length;
 
             //1byte SyncWord
@@ -217,26 +217,26 @@ namespace GartaNix.Models
                     do
                     {
                         reader.ReadByte();  //1Byte
-                        var bytedat = reader.ReadByte();    //2Byte
+                        var headerByte = reader.ReadByte();    //2Byte
                         // Version bits: 1 is reserved and rejected; 2 and 3 are the table rows
                         // after subtracting 2, so 0 is not handled.
-                        mp3.Id = (bytedat & 0x18) / 8;
+                        mp3.Id = (headerByte & 0x18) / 8;
                         if (mp3.Id == 1)
                         {
                             throw new FormatException();
                         }
-                        mp3.Layer = (bytedat & 0x06) / 2;
-                        bytedat = reader.ReadByte();    //3Byte
-                        mp3.Rate = (bytedat & 0xF0) / 16;
-                        mp3.Sampling = (bytedat & 0x0C) / 4;
-                        mp3.Pudding = (bytedat & 0x02) / 2;
-                        int bit = Exc_Bitrate[mp3.Id - 2, mp3.Layer - 1, mp3.Rate - 1];
-                        list.Add(bit);
-                        int sampl = Exc_Sampling[mp3.Id - 2, mp3.Sampling];
+                        mp3.Layer = (headerByte & 0x06) / 2;
+                        headerByte = reader.ReadByte();    //3Byte
+                        mp3.Rate = (headerByte & 0xF0) / 16;
+                        mp3.Sampling = (headerByte & 0x0C) / 4;
+                        mp3.Pudding = (headerByte & 0x02) / 2;
+                        int bitrate = Exc_Bitrate[mp3.Id - 2, mp3.Layer - 1, mp3.Rate - 1];
+                        bitrates.Add(bitrate);
+                        int sampleRate = Exc_Sampling[mp3.Id - 2, mp3.Sampling];
                         // Frame bytes = samples per frame × kbps × 1000 / 8 / sample rate +
                         // padding. For 1152 samples, 128 kbps and 44100 Hz that is 417 bytes plus
                         // padding.
-                        int flamesize = Exc_SampleNum[mp3.Id - 2, mp3.Layer - 1] * bit * 1000 / 8 / sampl + mp3.Pudding;
+                        int flamesize = Exc_SampleNum[mp3.Id - 2, mp3.Layer - 1] * bitrate * 1000 / 8 / sampleRate + mp3.Pudding;
                         // A Layer I padding slot is four bytes.
                         if (mp3.Layer == 3)
                         {
@@ -250,7 +250,7 @@ namespace GartaNix.Models
                 }
                 // Total bits divided by the average kbps gives the length in milliseconds. For
                 // example, 4,000,000 bytes at 128 kbps gives 250,000.
-                return total * 8 / list.Average();
+                return total * 8 / bitrates.Average();
             }
             catch (Exception e)
             {
