@@ -5,11 +5,11 @@ namespace VelmeRa
         public long Position { get; set; }
         public int Length { get; set; }
 
-        public DataArea(int posi, int leng)
+        public DataArea(int position, int length)
             : this()
         {
-            Position = posi;
-            Length = leng;
+            Position = position;
+            Length = length;
         }
     }
 }
