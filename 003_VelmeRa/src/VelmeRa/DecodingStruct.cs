@@ -102,7 +102,7 @@ namespace VelmeRa
         public const byte ShapeRectFill = (byte)PF_TYPE.RectFill;
         public const byte ShapeCircleFill = (byte)PF_TYPE.CircleFill;
         public const byte ShapeErase = (byte)PF_TYPE.Eraser;
-        public const byte ShapeEraseAll = (byte)PF_TYPE.ExsmallEraser;
+        public const byte ShapeExsmallErase = (byte)PF_TYPE.ExsmallEraser;
         public const byte ShapeRectErase = (byte)PF_TYPE.RectErase;
         public const byte ShapeAllClear = (byte)PF_TYPE.EraseAll;
 

@@ -363,7 +363,7 @@ namespace VelmeRa.Contents.Decode
                         default:
                             return Rectangle.Empty;
                     }
-                case PenMoveDataFrame.ShapeEraseAll:
+                case PenMoveDataFrame.ShapeExsmallErase:
                     Size cfSize = new Size(data.Width, data.Height);
                     return new Rectangle(this.GetCursorSizePoint(cfSize), cfSize);
 
@@ -478,7 +478,7 @@ namespace VelmeRa.Contents.Decode
                             break;
 
                         case PenMoveDataFrame.ShapeErase: 
-                        case PenMoveDataFrame.ShapeEraseAll:
+                        case PenMoveDataFrame.ShapeExsmallErase:
                             if (!data.Equals(this.LastSolidData))
                             {
                                 this.DrawErase(solid, data);
