@@ -292,22 +292,22 @@ namespace VelmeRa.Contents.Decode
                     string[] line = sr.ReadLine().Split(new char[] { ':' });
                     switch (line[0])
                     {
-                        case "bg":
+                        case BlockHeader.BackgroundID:
                             header.BackgroundName = line[1];
                             break;
-                        case "ct":
+                        case BlockHeader.ControlID:
                             header.ControlName = line[1];
                             break;
-                        case "dw":
+                        case BlockHeader.DrawingID:
                             header.DrawingName = line[1];
                             break;
-                        case "au":
+                        case BlockHeader.AudioID:
                             header.AudioName = line[1];
                             break;
-                        case "ds":
+                        case BlockHeader.SizeID:
                             header.DisplaySize = GetDisplaySize(line[1]);
                             break;
-                        case "dt":
+                        case BlockHeader.TimeID:
                             // int.Parse throws on a non-numeric dt value.
                             header.DisplayTime = int.Parse(line[1]);
                             break;
