@@ -406,7 +406,7 @@ namespace VelmeRa.Contents.Decode
 
             if (!DrawerData.ColorPositionTable.ContainsKey(pcvalue))
             {
-                return 224;
+                return DrawerData.CP_RAINBOW;
             }
 
             return DrawerData.ColorPositionTable[pcvalue];
