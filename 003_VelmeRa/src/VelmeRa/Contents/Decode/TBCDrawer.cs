@@ -364,8 +364,8 @@ namespace VelmeRa.Contents.Decode
                             return Rectangle.Empty;
                     }
                 case PenMoveDataFrame.ShapeExsmallErase:
-                    Size cfSize = new Size(data.Width, data.Height);
-                    return new Rectangle(this.GetCursorSizePoint(cfSize), cfSize);
+                    Size exsize = new Size(data.Width, data.Height);
+                    return new Rectangle(this.GetCursorSizePoint(exsize), exsize);
 
                 case PenMoveDataFrame.ShapeErase:
                     Size esize = new Size(data.Width, data.Height);
@@ -395,21 +395,21 @@ namespace VelmeRa.Contents.Decode
         /// A color with any alpha value is looked up as its opaque form. Colors not in the table
         /// use row 224.
         /// </summary>
-        private int GetCursorColorPosition(int pcvalue)
+        private int GetCursorColorPosition(int argb)
         {
-            var col = Color.FromArgb(pcvalue);
+            var col = Color.FromArgb(argb);
 
             if (col.A != 255)
             {
-                pcvalue = (Color.FromArgb(255, col).ToArgb());
+                argb = Color.FromArgb(255, col).ToArgb();
             }
 
-            if (!DrawerData.ColorPositionTable.ContainsKey(pcvalue))
+            if (!DrawerData.ColorPositionTable.ContainsKey(argb))
             {
                 return DrawerData.CP_RAINBOW;
             }
 
-            return DrawerData.ColorPositionTable[pcvalue];
+            return DrawerData.ColorPositionTable[argb];
         }
 
         /// <summary>
@@ -617,9 +617,9 @@ namespace VelmeRa.Contents.Decode
         {
             List<PointF> pointList = new List<PointF>();
 
-            foreach(var x in drawlist)
+            foreach(var data in drawlist)
             {
-                pointList.Add(x.GetPointDraw());
+                pointList.Add(data.GetPointDraw());
             }
 
             dbmp.DrawFreeCurve(pointList.ToArray(),
