@@ -732,9 +732,9 @@ namespace VelmeRa.Contents.Decode
         private DataArea GetAreaFinalScreen(BinaryReader reader, int datasize)
         {
             CheckDataSize(reader, datasize);
-            DataArea da = new DataArea((int)reader.BaseStream.Position, datasize);
+            DataArea area = new DataArea((int)reader.BaseStream.Position, datasize);
             reader.ReadBytes(datasize);
-            return da;
+            return area;
         }
 
         /// <summary>

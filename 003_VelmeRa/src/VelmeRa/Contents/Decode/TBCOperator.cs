@@ -334,13 +334,13 @@ namespace VelmeRa.Contents.Decode
                 case BCE_TYPE.VC_SEEK:
                     // A seek's play state comes from the nearest earlier play, pause or stop
                     // frame.
-                    var tuple = GetCurrentPlayInfo(index, rectime);
-                    media.Position = tuple.Item1;
-                    LastPlayState = tuple.Item2;
+                    var playInfo = GetCurrentPlayInfo(index, rectime);
+                    media.Position = playInfo.Item1;
+                    LastPlayState = playInfo.Item2;
 
                     if (isplaystate)
                     {
-                        switch (tuple.Item2)
+                        switch (playInfo.Item2)
                         {
                             case BCE_TYPE.VC_PLAY:
                                 media.Play();
@@ -380,9 +380,9 @@ namespace VelmeRa.Contents.Decode
                     LastPlayState = ope;
                     break;
                 case BCE_TYPE.VC_SEEK:
-                    var tuple = GetCurrentPlayInfo(index, rectime);
-                    operation.PlayTime = (int)tuple.Item1.TotalMilliseconds;
-                    LastPlayState = tuple.Item2;
+                    var playInfo = GetCurrentPlayInfo(index, rectime);
+                    operation.PlayTime = (int)playInfo.Item1.TotalMilliseconds;
+                    LastPlayState = playInfo.Item2;
                     break;
             }
 
