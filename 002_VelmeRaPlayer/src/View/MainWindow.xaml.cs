@@ -364,7 +364,7 @@ namespace VelmeRaPlayer.View
             // Steps to the first preset above the current speed, so a speed between presets snaps
             // upward (1.2 becomes 1.5). At 4.0 or above, no preset is found (index -1) and the
             // speed stays as it is.
-            int index = Array.FindIndex(speedRates, (double sp) => sp > sprate);
+            int index = Array.FindIndex(speedRates, (double preset) => preset > sprate);
             if (index >= 0)
             {
                 vm.PlaySpeed = speedRates[index];
@@ -376,7 +376,7 @@ namespace VelmeRaPlayer.View
             var sprate = vm.PlaySpeed;
             // Steps to the last preset below the current speed (1.2 becomes 1.0). At 0.8 or below,
             // nothing changes.
-            int index = Array.FindLastIndex(speedRates, (double sp) => sp < sprate);
+            int index = Array.FindLastIndex(speedRates, (double preset) => preset < sprate);
             if (index >= 0)
             {
                 vm.PlaySpeed = speedRates[index];

@@ -177,7 +177,7 @@ namespace VelmeRaPlayer.View
         /// This becomes true after the first failed hook-up, so at most one delayed retry is ever
         /// queued.
         /// </summary>
-        private bool delayflg;
+        private bool retryQueued;
         public PlayerControl()
         {
             InitializeComponent();
@@ -186,13 +186,13 @@ namespace VelmeRaPlayer.View
             // the dispatcher.
             this.uiScheduler = TaskScheduler.FromCurrentSynchronizationContext();
 
-            this.delayflg = false;
+            this.retryQueued = false;
         }
 
         /// <summary>
         /// The slider templates may not be applied yet when Loaded fires, so FindName can return
         /// null and the cast or the Thumb access then throws. The catch schedules one retry only,
-        /// guarded by delayflg. If that retry also fails, the thumbs stay unhooked.
+        /// guarded by retryQueued. If that retry also fails, the thumbs stay unhooked.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -210,9 +210,9 @@ namespace VelmeRaPlayer.View
             }
             catch (Exception)
             {
-                if (!this.delayflg)
+                if (!this.retryQueued)
                 {
-                    this.delayflg = true;
+                    this.retryQueued = true;
                     // The continuation runs on uiScheduler, so the retry touches the templates on
                     // the UI thread. It passes null sender and args, which this handler does not
                     // read.
@@ -228,19 +228,19 @@ namespace VelmeRaPlayer.View
         /// This walks the visual tree depth-first and stops scanning a child list at the first
         /// Thumb it meets.
         /// </summary>
-        private void GetTypeTree(System.Windows.DependencyObject obj, string sp = "")
+        private void GetTypeTree(System.Windows.DependencyObject parent, string indent = "")
         {
-            int count = System.Windows.Media.VisualTreeHelper.GetChildrenCount(obj);
+            int count = System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent);
             for (int i = 0; i < count; i++)
             {
-                System.Windows.DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(obj, i);
+                System.Windows.DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
 
                 if (child is System.Windows.Controls.Primitives.Thumb)
                 {
                     break;
                 }
 
-                this.GetTypeTree(child, sp + " ");
+                this.GetTypeTree(child, indent + " ");
             }
         }
 
