@@ -14,15 +14,15 @@ namespace VelmeRaPlayer.View
     {
         private string _systemversion = null;
 
-        public static readonly DependencyProperty FileVersionInfoProperty =
+        public static readonly DependencyProperty PlayerVersionInfoProperty =
             DependencyProperty.Register(
                 nameof(PlayerVersionInfo), typeof(FileVersionInfo), typeof(AboutWindow),
                 new UIPropertyMetadata(null));
 
         public FileVersionInfo PlayerVersionInfo
         {
-            get { return (FileVersionInfo)GetValue(FileVersionInfoProperty); }
-            set { SetValue(FileVersionInfoProperty, value); }
+            get { return (FileVersionInfo)GetValue(PlayerVersionInfoProperty); }
+            set { SetValue(PlayerVersionInfoProperty, value); }
         }
 
         public string SystemVersion

@@ -8,14 +8,14 @@ namespace VelmeRaPlayer.View
     /// </summary>
     public partial class InfomationWindow : Window
     {
-        private VelmeRaFileReader tbFile;
+        private VelmeRaFileReader tboReader;
         private VelmeRa.Contents.Decode.TBCFileReader tbcFReader;
         private dynamic viewmodel { get { return this.DataContext; } }
 
         public InfomationWindow()
         {
             this.InitializeComponent();
-            tbFile = null;
+            tboReader = null;
             tbcFReader = null;
         }
 
@@ -23,21 +23,21 @@ namespace VelmeRaPlayer.View
         /// Only the two reader types are kept. Any other object, or null, leaves both fields null,
         /// and Loaded then does nothing.
         /// </summary>
-        public InfomationWindow(object _tbfile)
+        public InfomationWindow(object fileReader)
         {
             this.DataContext = new ViewModel.InfomationViewModel();
             this.InitializeComponent();
 
-            tbFile = null;
+            tboReader = null;
             tbcFReader = null;
 
-            if(_tbfile is VelmeRaFileReader)
+            if(fileReader is VelmeRaFileReader)
             {
-                tbFile = _tbfile as VelmeRaFileReader;
+                tboReader = fileReader as VelmeRaFileReader;
             }
-            else if(_tbfile is VelmeRa.Contents.Decode.TBCFileReader)
+            else if(fileReader is VelmeRa.Contents.Decode.TBCFileReader)
             {
-                tbcFReader = _tbfile as VelmeRa.Contents.Decode.TBCFileReader;
+                tbcFReader = fileReader as VelmeRa.Contents.Decode.TBCFileReader;
             }
         }
 
@@ -48,9 +48,9 @@ namespace VelmeRaPlayer.View
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            if(tbFile != null)
+            if(tboReader != null)
             {
-                viewmodel.InfomationLoaded(tbFile);
+                viewmodel.InfomationLoaded(tboReader);
             }
             else if(tbcFReader != null)
             {
