@@ -49,10 +49,10 @@ namespace VelmeRaPlayer
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
 
-                var exfile = ((ConfigurationErrorsException)ex.InnerException).Filename;
-                if (File.Exists(exfile))
+                var settingsFile = ((ConfigurationErrorsException)ex.InnerException).Filename;
+                if (File.Exists(settingsFile))
                 {
-                    File.Delete(exfile);
+                    File.Delete(settingsFile);
                 }
                 else
                 {
@@ -150,8 +150,8 @@ namespace VelmeRaPlayer
                 {
                     case "AdminOption":
                         //special option
-                        var opvm = new OptionViewModel();
-                        if (opvm.RegistryCheck(null))
+                        var optionViewModel = new OptionViewModel();
+                        if (optionViewModel.RegistryCheck(null))
                         {
                             tbpMessage.ShowInfomation((Current.TryFindResource("dassociateok") as string), "");
                         }
@@ -199,12 +199,12 @@ namespace VelmeRaPlayer
                     psInfo.CreateNoWindow = true;
                     psInfo.UseShellExecute = false;
 
-                    Process p = Process.Start(psInfo);
+                    Process unpacker = Process.Start(psInfo);
 
                     // Blocks startup until the unpacker exits; exit code 0 means success.
-                    p.WaitForExit();
+                    unpacker.WaitForExit();
 
-                    if (p.ExitCode == 0)
+                    if (unpacker.ExitCode == 0)
                     {
                         tbpMessage.ShowMessage((Current.TryFindResource("dpackok") as string), "");
                     }
@@ -212,7 +212,7 @@ namespace VelmeRaPlayer
                     {
                         tbpMessage.ShowError((Current.TryFindResource("dpackng") as string), "");
                     }
-                    p.Dispose();
+                    unpacker.Dispose();
                     return true;
                 }
                 return false;
@@ -299,15 +299,15 @@ namespace VelmeRaPlayer
                 {
                     //send execption...
                     exeAssembly = Assembly.GetExecutingAssembly();
-                    var dpath = GetDumpPath();
-                    if (CreateDumpPath(dpath))
+                    var dumpPath = GetDumpPath();
+                    if (CreateDumpPath(dumpPath))
                     {
                         var dumptext = exeAssembly.GetName().Version.ToString() + Environment.NewLine + e.Exception.ToString();
-                        File.WriteAllText(dpath, dumptext);
-                        SendDump(dpath);
+                        File.WriteAllText(dumpPath, dumptext);
+                        SendDump(dumpPath);
                         // The dump is deleted whether or not the upload succeeded, so nothing
                         // stays on disk.
-                        File.Delete(dpath);
+                        File.Delete(dumpPath);
                     }
                 }
                 catch (Exception)

@@ -59,7 +59,7 @@ namespace GartaNix.ViewModels
         private ManualResetEvent waitHandle;
         private bool isClose;
         private bool isError;
-        private TaskScheduler thScheduler;
+        private TaskScheduler uiScheduler;
         public bool IsPlaying { get { return State == PlayState.Playing; } }
         public bool IsPause { get { return State == PlayState.Pause; } }
         public bool IsEnded { get { return State == PlayState.End; } }
@@ -135,7 +135,7 @@ namespace GartaNix.ViewModels
             waitHandle = new ManualResetEvent(false);
             // Throws if there is no synchronization context, so construct this only on a
             // dispatcher thread.
-            thScheduler=TaskScheduler.FromCurrentSynchronizationContext();
+            uiScheduler=TaskScheduler.FromCurrentSynchronizationContext();
             MediaManager.Startup();
             var engineFactory = new MediaEngineClassFactory();
             var engine = new MediaEngine(engineFactory, null, MediaEngineCreateFlags.AudioOnly);
@@ -186,7 +186,7 @@ namespace GartaNix.ViewModels
                             Task.Factory.StartNew(() =>
                             {
                                 OnMediaFailed(new FailedEventArgs(param2));
-                            }, CancellationToken.None, TaskCreationOptions.None, thScheduler);
+                            }, CancellationToken.None, TaskCreationOptions.None, uiScheduler);
                         }
                     }
                     break;
@@ -194,7 +194,7 @@ namespace GartaNix.ViewModels
                     Task.Factory.StartNew(() =>
                     {
                         OnMediaOpened();
-                    }, CancellationToken.None, TaskCreationOptions.None, thScheduler);
+                    }, CancellationToken.None, TaskCreationOptions.None, uiScheduler);
                     break;
                 case MediaEngineEvent.Ended:
                     // The engine is paused at the end so that Play can rewind and restart from
@@ -204,7 +204,7 @@ namespace GartaNix.ViewModels
                     Task.Factory.StartNew(() =>
                     {
                         OnMediaEnded();
-                    }, CancellationToken.None, TaskCreationOptions.None, thScheduler);
+                    }, CancellationToken.None, TaskCreationOptions.None, uiScheduler);
                     break;
                 default:
                     break;
