@@ -624,21 +624,21 @@ namespace VelmeRaPlayer.ViewModel
             get { return _playspeed; }
             set
             {
-                double tmp = _playspeed = Math.Truncate(value * 10) / 10;
+                double speed = _playspeed = Math.Truncate(value * 10) / 10;
                 if (!tbp_RateSeek)
                 {
                     if (win8Later)
                     {
-                        if (tbp_MFPlayer.HasAudio && tbp_MFPlayer.SpeedRate != tmp)
+                        if (tbp_MFPlayer.HasAudio && tbp_MFPlayer.SpeedRate != speed)
                         {
-                            SetSpeedRate(tmp);
+                            SetSpeedRate(speed);
                         }
                     }
                     else
                     {
-                        if (tbp_Audio.Source != null && tbp_Audio.SpeedRatio != tmp)
+                        if (tbp_Audio.Source != null && tbp_Audio.SpeedRatio != speed)
                         {
-                            SetSpeedRate(tmp);
+                            SetSpeedRate(speed);
                         }
                     }
                 }
@@ -756,18 +756,18 @@ namespace VelmeRaPlayer.ViewModel
                 {
                     if (tbp_MFPlayer.HasAudio)
                     {
-                        double d = value / 100d;
-                        tbp_MFPlayer.Volume = d;
-                        BackgroundMedia.Volume = d;
+                        double volume = value / 100d;
+                        tbp_MFPlayer.Volume = volume;
+                        BackgroundMedia.Volume = volume;
                     }
                 }
                 else
                 {
                     if (tbp_Audio.Source != null)
                     {
-                        double d = value / 100d;
-                        tbp_Audio.Volume = d;
-                        BackgroundMedia.Volume = d;
+                        double volume = value / 100d;
+                        tbp_Audio.Volume = volume;
+                        BackgroundMedia.Volume = volume;
                     }
                 }
                 RaisePropertyChanged("PlayVolume");
@@ -1691,17 +1691,17 @@ namespace VelmeRaPlayer.ViewModel
 
             Drawing.Rectangle working = Forms.Screen.GetWorkingArea(new Drawing.Point((int)win.Left, (int)win.Top));
             // スケーリングを考慮したウインドウサイズの取得
-            float dpi;
+            float dpiScale;
             using (var graphics = Drawing.Graphics.FromHwnd(new WindowInteropHelper(Application.Current.MainWindow).Handle))
-                dpi = (int)graphics.DpiX / TBCDrawer.DPI_DEFAULT;
-            if (dpi != 1f)
+                dpiScale = (int)graphics.DpiX / TBCDrawer.DPI_DEFAULT;
+            if (dpiScale != 1f)
             {
                 working = new Drawing.Rectangle()
                 {
-                    X = (int)(working.X / dpi),
-                    Y = (int)(working.Y / dpi),
-                    Width = (int)(working.Width / dpi),
-                    Height = (int)(working.Height / dpi),
+                    X = (int)(working.X / dpiScale),
+                    Y = (int)(working.Y / dpiScale),
+                    Width = (int)(working.Width / dpiScale),
+                    Height = (int)(working.Height / dpiScale),
                 };
             }
             if (working.Width < win.ActualWidth || working.Height < win.ActualHeight)
@@ -2508,18 +2508,18 @@ namespace VelmeRaPlayer.ViewModel
         private bool VelmeRaPlayChange(int blockNum)
         {
             #region 初期確認、待機状態変更
-            int counter = 0;
+            int blockCount = 0;
             switch (tbpPlayType)
             {
                 case PlayType.TBO:
-                    counter = tb_File.BlockCount;
+                    blockCount = tb_File.BlockCount;
                     break;
 
                 case PlayType.TBC:
-                    counter = tbcFReader.BlockCount;
+                    blockCount = tbcFReader.BlockCount;
                     break;
             }
-            if (!(blockNum >= 0 && blockNum <= counter))
+            if (!(blockNum >= 0 && blockNum <= blockCount))
             {
                 return false;
             }
@@ -2570,7 +2570,7 @@ namespace VelmeRaPlayer.ViewModel
 
             #endregion
 
-            if (blockNum < counter)
+            if (blockNum < blockCount)
             {
                 #region ブロック情報がある場合の処理
                 SetOperation(blockNum);
@@ -2843,12 +2843,12 @@ namespace VelmeRaPlayer.ViewModel
                 case PlayType.TBO:
                     if (win8Later)
                     {
-                        string playExt = tb_File.GetResourceName(blockNum).Audio;
-                        if (string.IsNullOrEmpty(playExt))
+                        string audioName = tb_File.GetResourceName(blockNum).Audio;
+                        if (string.IsNullOrEmpty(audioName))
                         {
-                            playExt = "tbo.mp3";
+                            audioName = "tbo.mp3";
                         }
-                        tbp_MFPlayer.LoadMedia(tb_File.GetAudioResource(blockNum), playExt);
+                        tbp_MFPlayer.LoadMedia(tb_File.GetAudioResource(blockNum), audioName);
                     }
                     else
                     {
@@ -2860,12 +2860,12 @@ namespace VelmeRaPlayer.ViewModel
                     if (win8Later)
                     {
                         ResourceName rsName = tbcFReader.GetResourceName(blockNum);
-                        string audioExt = rsName.Audio;
-                        if (string.IsNullOrEmpty(audioExt))
+                        string audioName = rsName.Audio;
+                        if (string.IsNullOrEmpty(audioName))
                         {
-                            audioExt = "tbc.mp3";
+                            audioName = "tbc.mp3";
                         }
-                        tbp_MFPlayer.LoadMedia(tbcFReader.GetAudioResource(blockNum), audioExt);
+                        tbp_MFPlayer.LoadMedia(tbcFReader.GetAudioResource(blockNum), audioName);
                     }
                     else
                     {
@@ -3213,7 +3213,7 @@ namespace VelmeRaPlayer.ViewModel
         private void MFPlayer_MediaEnded(object sender, EventArgs e)
         {
             #region 再生終了後判定
-            int rightNextBlockNum = 0;
+            int blockCount = 0;
             int nextBlockNum;
 
             switch (tbpPlayType)
@@ -3225,7 +3225,7 @@ namespace VelmeRaPlayer.ViewModel
                         return;
                     }
 
-                    rightNextBlockNum = tb_File.BlockCount;
+                    blockCount = tb_File.BlockCount;
                     break;
 
                 case PlayType.TBC:
@@ -3247,16 +3247,16 @@ namespace VelmeRaPlayer.ViewModel
                         SetPause();
                         return;
                     }
-                    rightNextBlockNum = tbcFReader.BlockCount;
+                    blockCount = tbcFReader.BlockCount;
                     break;
             }
 
-            if (tbp_Plynum >= rightNextBlockNum)
+            if (tbp_Plynum >= blockCount)
             {
                 return;
             }
             nextBlockNum = tbp_Plynum + 1;
-            if (LoopONOFF && nextBlockNum == rightNextBlockNum)
+            if (LoopONOFF && nextBlockNum == blockCount)
             {
                 if (tbp_Plynum > 0)
                 {
@@ -3348,7 +3348,7 @@ namespace VelmeRaPlayer.ViewModel
         {
             #region 再生終了後判定
             MediaPlayer player = sender as MediaPlayer;
-            int rightNextBlockNum = 0;
+            int blockCount = 0;
             int nextBlockNum;
 
             switch (tbpPlayType)
@@ -3361,7 +3361,7 @@ namespace VelmeRaPlayer.ViewModel
                         return;
                     }
 
-                    rightNextBlockNum = tb_File.BlockCount;
+                    blockCount = tb_File.BlockCount;
                     break;
 
                 case PlayType.TBC:
@@ -3385,16 +3385,16 @@ namespace VelmeRaPlayer.ViewModel
                         SetPause();
                         return;
                     }
-                    rightNextBlockNum = tbcFReader.BlockCount;
+                    blockCount = tbcFReader.BlockCount;
                     break;
             }
 
-            if (tbp_Plynum >= rightNextBlockNum)
+            if (tbp_Plynum >= blockCount)
             {
                 return;
             }
             nextBlockNum = tbp_Plynum + 1;
-            if (LoopONOFF && nextBlockNum == rightNextBlockNum)
+            if (LoopONOFF && nextBlockNum == blockCount)
             {
                 if (tbp_Plynum > 0)
                 {
