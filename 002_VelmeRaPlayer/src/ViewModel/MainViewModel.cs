@@ -1914,7 +1914,7 @@ namespace VelmeRaPlayer.ViewModel
                 {
                     VelmeRaFileReader tbReader = new VelmeRaFileReader();
                     TBOCategory fileType = VelmeRaFileReader.FileIdentify(openpath);
-                    if (fileType >= 0 && fileType < TBOCategory.Package)
+                    if (fileType >= TBOCategory.Common && fileType < TBOCategory.Package)
                     {
                         tbReader.Read(openpath, true);
                         if (result = SpecificTypeCheck(tbReader))
@@ -2476,7 +2476,7 @@ namespace VelmeRaPlayer.ViewModel
             SetBackImage(blockNum);
             SetOperation(blockNum);
             seekPrevNum = string.Empty;
-            seekPrevMax = 0;
+            seekPrevMax = SettingData.TBP_SEEK_NONE;
             SetPlaySound(blockNum);
             SetHandDraw(blockNum);
 
@@ -2555,7 +2555,7 @@ namespace VelmeRaPlayer.ViewModel
             GC.Collect();
 
             seekPrevNum = string.Empty;
-            seekPrevMax = 0;
+            seekPrevMax = SettingData.TBP_SEEK_NONE;
 
             #region 補助ボタンの制御
 
