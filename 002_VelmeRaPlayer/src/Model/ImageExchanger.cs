@@ -77,8 +77,8 @@ namespace VelmeRaPlayer.Model
         internal static BitmapSource BitmapConversion(System.Drawing.Bitmap dbmp, bool dpiignore, bool freeze = true)
         {
             //DPI初期化
-            float dpiX = 96.0f;
-            float dpiY = 96.0f;
+            float dpiX = VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT;
+            float dpiY = VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT;
             //DPI反映
             if (!dpiignore)
             {

@@ -66,8 +66,8 @@ namespace VelmeRaPlayer.Model
                 WinMediaImaging.RenderTargetBitmap rtb = new WinMediaImaging.RenderTargetBitmap(
                     backBmp.PixelWidth,
                     backBmp.PixelHeight,
-                    96,
-                    96,
+                    VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT,
+                    VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT,
                     WinMediaFormat.PixelFormats.Pbgra32);
                 Rect rect = new Rect(0, 0, backBmp.PixelWidth, backBmp.PixelHeight);
 
@@ -120,7 +120,7 @@ namespace VelmeRaPlayer.Model
         {
             // キャンバス描画用のビジュアルを生成
             WinMediaImaging.RenderTargetBitmap rtb = new WinMediaImaging.RenderTargetBitmap(
-                (int)oldSize.Width, (int)oldSize.Height, 96, 96, WinMediaFormat.PixelFormats.Pbgra32);
+                (int)oldSize.Width, (int)oldSize.Height, VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT, VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT, WinMediaFormat.PixelFormats.Pbgra32);
             WinMediaFormat.DrawingVisual bmpvisual = new WinMediaFormat.DrawingVisual();
             using (WinMediaFormat.DrawingContext dc = bmpvisual.RenderOpen())
             {
