@@ -114,10 +114,10 @@ namespace VelmeRaPlayer.Model
                 return null;
             }
 
-            string temppath = Path.Combine(roming, filename);
-            if (File.Exists(temppath))
+            string filepath = Path.Combine(roming, filename);
+            if (File.Exists(filepath))
             {
-                return temppath;
+                return filepath;
             }
             return null;
         }

@@ -21,12 +21,12 @@ namespace VelmeRaPlayer.Model
                 tbpFileManager.CreateDirectory(roming);
             }
 
-            string tempname = Path.Combine(roming, filename);
+            string filepath = Path.Combine(roming, filename);
 
             // 設定ファイルがある場合
-            if (File.Exists(tempname))
+            if (File.Exists(filepath))
             {
-                return tempname;
+                return filepath;
             }
             // Returns only the path; the caller reads the file.
             return null;
@@ -66,10 +66,10 @@ namespace VelmeRaPlayer.Model
 
             try
             {
-                string temppath = Path.Combine(roming, filename);
+                string filepath = Path.Combine(roming, filename);
 
                 // 引数のXML要素の書き込みにて既に存在する場合は该当情報に対して上書き保存を行う
-                xDoc.Save(temppath);
+                xDoc.Save(filepath);
                 return true;
             }
             catch (Exception)

@@ -42,7 +42,7 @@ namespace VelmeRaPlayer.ViewModel
         {
             string backfit = args.BackgroundFit ? bool.TrueString : bool.FalseString;
             string seeking = args.SeekPreview ? bool.TrueString : bool.FalseString;
-            string uncheck = args.UncheckUpdate ? bool.FalseString : bool.TrueString;
+            string checkUpdate = args.UncheckUpdate ? bool.FalseString : bool.TrueString;
             //ドキュメントを追加
             xmlDoc = new XDocument
             {
@@ -53,7 +53,7 @@ namespace VelmeRaPlayer.ViewModel
                 new XElement("VelmeRaPlayer",
                     new XElement("Main",
                         new XElement("Volume", 100),
-                        new XElement("Update", uncheck)
+                        new XElement("Update", checkUpdate)
                     ),
                     new XElement("View",
                         new XElement("BGFit", backfit),
@@ -89,10 +89,10 @@ namespace VelmeRaPlayer.ViewModel
                 {
                     string backfit = args.BackgroundFit ? bool.TrueString : bool.FalseString;
                     string seeking = args.SeekPreview ? bool.TrueString : bool.FalseString;
-                    string uncheck = args.UncheckUpdate ? bool.FalseString : bool.TrueString;
+                    string checkUpdate = args.UncheckUpdate ? bool.FalseString : bool.TrueString;
                     SetSetting("View", "BGFit", backfit);
                     SetSetting("View", "Seek", seeking);
-                    SetSetting("Main", "Update", uncheck);
+                    SetSetting("Main", "Update", checkUpdate);
                     SettingsSave();
                 }
             }
