@@ -11,7 +11,7 @@ namespace VelmeRaPlayer.ViewModel
         private static Messenger _instance = new Messenger();
         public static Messenger Default { get { return _instance; } }
 
-        private List<ActionInfo> list = new List<ActionInfo>();
+        private List<ActionInfo> actionInfos = new List<ActionInfo>();
         private class ActionInfo
         {
             public Type Type { get; set; }
@@ -21,7 +21,7 @@ namespace VelmeRaPlayer.ViewModel
 
         public void Register<TMessage>(FrameworkElement recipient, Action<TMessage> action)
         {
-            list.Add(new ActionInfo()
+            actionInfos.Add(new ActionInfo()
             {
                 Type = typeof(TMessage),
                 sender = recipient.DataContext as INotifyPropertyChanged,
@@ -31,7 +31,7 @@ namespace VelmeRaPlayer.ViewModel
 
         public void Send<TMessage>(INotifyPropertyChanged sender, TMessage message)
         {
-            var actions = from o in list
+            var actions = from o in actionInfos
                           where (o.sender == sender && o.Type == typeof(TMessage))
                           select o.action as Action<TMessage>;
             for (int i = 0; i < actions.Count(); i++)

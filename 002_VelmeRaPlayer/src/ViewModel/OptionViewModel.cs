@@ -138,15 +138,15 @@ namespace VelmeRaPlayer.ViewModel
 
             try
             {
-                var namelist = Model.SettingManager.GetLanguageList();
-                for (int i = 0; i < namelist.Length; i++)
+                var langFiles = Model.SettingManager.GetLanguageList();
+                for (int i = 0; i < langFiles.Length; i++)
                 {
-                    var lang = Path.GetFileNameWithoutExtension(namelist[i]);
+                    var lang = Path.GetFileNameWithoutExtension(langFiles[i]);
                     try
                     {
-                        var nativen = CultureInfo.GetCultureInfo(lang).NativeName.Split(' ')[0];
+                        var nativeName = CultureInfo.GetCultureInfo(lang).NativeName.Split(' ')[0];
                         langnameList.Add(lang);
-                        LanguageCollection.Add(nativen + " (" + lang + ")");
+                        LanguageCollection.Add(nativeName + " (" + lang + ")");
                     }
                     catch (Exception)
                     {
