@@ -101,7 +101,7 @@ namespace GartaNix.Models
         /// <summary>
         /// ファイル存在チェック
         /// </summary>
-        /// <param name="path"></param>
+        /// <param name="file"></param>
         /// <returns></returns>
         internal static bool FileExists(string file)
         {
@@ -115,7 +115,7 @@ namespace GartaNix.Models
         /// <summary>
         /// ファイルがロックされているか
         /// </summary>
-        /// <param name="path"></param>
+        /// <param name="file"></param>
         /// <returns></returns>
         internal static bool IsFileLocked(string file)
         {
@@ -230,7 +230,8 @@ namespace GartaNix.Models
         /// <summary>
         /// 指定されたファイルを上書き移動する
         /// </summary>
-        /// <param name="path"></param>
+        /// <param name="source"></param>
+        /// <param name="dest"></param>
         /// <returns></returns>
         internal static bool OverwriteMove(string source, string dest)
         {
@@ -280,8 +281,8 @@ namespace GartaNix.Models
         /// 保存先ファイルを選択
         /// </summary>
         /// <param name="title"></param>
-        /// <param name="dir"></param>
         /// <param name="name"></param>
+        /// <param name="folder"></param>
         /// <returns></returns>
         internal static string SaveAsFile(string title, string name, string folder, string filter = "")
         {
@@ -317,7 +318,7 @@ namespace GartaNix.Models
         /// <summary>
         /// UFT8でテキストファイルを読込
         /// </summary>
-        /// <param name="fpath"></param>
+        /// <param name="path"></param>
         /// <returns></returns>
         internal static IEnumerable<string>? ReadLinesFile(string path)
         {
@@ -352,7 +353,7 @@ namespace GartaNix.Models
         /// <summary>
         /// SJISでテキストファイル読込
         /// </summary>
-        /// <param name="fpath"></param>
+        /// <param name="path"></param>
         /// <returns></returns>
         internal static IEnumerable<string>? ReadLinesFileSJIS(string path)
         {
@@ -385,7 +386,7 @@ namespace GartaNix.Models
         /// <summary>
         /// UTF-8でテキストファイル書込
         /// </summary>
-        /// <param name="fpath"></param>
+        /// <param name="path"></param>
         /// <param name="lines"></param>
         /// <param name="append"></param>
         /// <returns></returns>
@@ -419,7 +420,7 @@ namespace GartaNix.Models
         /// <summary>
         /// SJISでテキストファイル書込
         /// </summary>
-        /// <param name="fpath"></param>
+        /// <param name="path"></param>
         /// <param name="lines"></param>
         /// <param name="append"></param>
         /// <returns></returns>
@@ -532,8 +533,8 @@ namespace GartaNix.Models
         /// <summary>
         /// フォルダ選択ダイアログ
         /// </summary>
-        /// <param name="cnt"></param>
         /// <param name="desc"></param>
+        /// <param name="selected"></param>
         /// <returns></returns>
         internal static string SelectDirectory(string desc, string selected)
         {
@@ -802,7 +803,7 @@ namespace GartaNix.Models
         /// <summary>
         /// 拡張子フィルター取得
         /// </summary>
-        /// <param name="ext"></param>
+        /// <param name="extlist"></param>
         /// <returns></returns>
         internal static string GetExtensionsFilter(params string[] extlist)
         {
