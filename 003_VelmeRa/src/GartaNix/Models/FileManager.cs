@@ -684,7 +684,7 @@ namespace GartaNix.Models
 
             // 使えない名称チェック
             return !Path.GetInvalidFileNameChars().ToList().
-                Exists(unuse => name.Contains(unuse));
+                Exists(invalidChar => name.Contains(invalidChar));
         }
 
         /// <summary>
@@ -774,20 +774,20 @@ namespace GartaNix.Models
             // The whole file is loaded into memory.
             byte[] targetBinary = File.ReadAllBytes(fpath);
 
-            int ret = -1;
+            int candidate = -1;
 
             // pattern[0] means an empty pattern throws here.
             for (int i = 0; i <= targetBinary.Length; i++)
             {
                 // パターンの先頭と一致するか
-                ret = Array.IndexOf(targetBinary, pattern[0], i);
+                candidate = Array.IndexOf(targetBinary, pattern[0], i);
 
                 // 一致する箇所無し
-                if (ret < 0)
+                if (candidate < 0)
                     return -1;
 
                 // Moves the scan to the candidate; the loop's i++ then resumes after it.
-                i = ret;
+                i = candidate;
 
                 // パターンが一致しているかのチェック
                 var targetSeq = targetBinary.Skip(i).Take(pattern.Length);
