@@ -24,17 +24,17 @@ namespace GartaNix.Models
         /// </summary>
         internal static string[] GetSoundDevices()
         {
-            uint devices = waveOutGetNumDevs();
-            string[] devs = new string[devices];
+            uint deviceCount = waveOutGetNumDevs();
+            string[] deviceNames = new string[deviceCount];
 
             WAVEOUTCAPS woc = new WAVEOUTCAPS();
-            for (uint i = 0; i < devices; i++)
+            for (uint i = 0; i < deviceCount; i++)
             {
                 waveOutGetDevCaps(i, ref woc, (uint)Marshal.SizeOf(woc));
-                devs[i] = woc.szPname;
+                deviceNames[i] = woc.szPname;
             }
 
-            return devs;
+            return deviceNames;
         }
 
         /// <summary>
@@ -62,57 +62,57 @@ namespace GartaNix.Models
                     wavObj.blockSize = BitConverter.ToInt16(reader.ReadBytes(2), 0);
                     wavObj.bitPerSample = BitConverter.ToInt16(reader.ReadBytes(2), 0);
 
-                    bool dataFlag = false;
-                    int cnt = 0;
+                    bool dataFound = false;
+                    int matchedLetters = 0;
                     string letter = "";
-                    // Letter-matching states: cnt counts the letters of "data" matched so far. A
+                    // Letter-matching states: matchedLetters counts the letters of "data" matched so far. A
                     // 'd' that breaks a match restarts at 1, so "ddata" is still found.
                     for (int i = 0; i < reader.BaseStream.Length; i++)
                     {
                         letter = System.Text.Encoding.ASCII.GetString(reader.ReadBytes(1));
 
-                        switch (cnt)
+                        switch (matchedLetters)
                         {
                             case 1:
                                 if (letter.ToLower() == "a")
                                 {
-                                    cnt++;
+                                    matchedLetters++;
                                 }
                                 else
                                 {
-                                    cnt = letter.ToUpper() == "D" ? 1 : 0;
+                                    matchedLetters = letter.ToUpper() == "D" ? 1 : 0;
                                 }
 
                                 break;
                             case 2:
                                 if (letter.ToLower() == "t")
                                 {
-                                    cnt++;
+                                    matchedLetters++;
                                 }
                                 else
                                 {
-                                    cnt = letter.ToUpper() == "D" ? 1 : 0;
+                                    matchedLetters = letter.ToUpper() == "D" ? 1 : 0;
                                 }
 
                                 break;
                             case 3:
                                 if (letter.ToLower() == "a")
                                 {
-                                    dataFlag = true;
+                                    dataFound = true;
                                 }
                                 else
                                 {
-                                    cnt = letter.ToUpper() == "D" ? 1 : 0;
+                                    matchedLetters = letter.ToUpper() == "D" ? 1 : 0;
                                 }
 
                                 break;
                             default:
-                                cnt = letter.ToLower() == "d" ? 1 : 0;
+                                matchedLetters = letter.ToLower() == "d" ? 1 : 0;
                                 break;
                         }
 
 
-                        if (dataFlag == true)
+                        if (dataFound)
                         {
                             wavObj.dataChank = "data";
                             wavObj.dataChankSize = System.BitConverter.ToInt32(reader.ReadBytes(4), 0);
@@ -236,15 +236,15 @@ namespace GartaNix.Models
                         // Frame bytes = samples per frame × kbps × 1000 / 8 / sample rate +
                         // padding. For 1152 samples, 128 kbps and 44100 Hz that is 417 bytes plus
                         // padding.
-                        int flamesize = Exc_SampleNum[mp3.Id - 2, mp3.Layer - 1] * bitrate * 1000 / 8 / sampleRate + mp3.Pudding;
+                        int frameSize = Exc_SampleNum[mp3.Id - 2, mp3.Layer - 1] * bitrate * 1000 / 8 / sampleRate + mp3.Pudding;
                         // A Layer I padding slot is four bytes.
                         if (mp3.Layer == 3)
                         {
-                            flamesize += mp3.Pudding * 3;
+                            frameSize += mp3.Pudding * 3;
                         }
-                        //3byte読まれているからflamesize-3
-                        reader.ReadBytes(flamesize - 3);
-                        rest -= flamesize;
+                        //3byte読まれているからframeSize-3
+                        reader.ReadBytes(frameSize - 3);
+                        rest -= frameSize;
 
                     } while (0 < rest - 4);
                 }
