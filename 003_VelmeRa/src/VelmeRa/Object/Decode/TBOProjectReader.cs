@@ -57,37 +57,37 @@ namespace VelmeRa.Object.Decode
         /// <summary>
         /// 背景データのパスを返すメソッド
         /// </summary>
-        public string GetBackgroundPath(int num)
+        public string GetBackgroundPath(int index)
         {
-            if (num < 0 || num >= Count)
+            if (index < 0 || index >= Count)
             {
                 return null;
             }
-            return Path.Combine(ProjectPath, DataCollection[num].BackgroundName);
+            return Path.Combine(ProjectPath, DataCollection[index].BackgroundName);
         }
 
         /// <summary>
         /// 描画データのパスを返すメソッド
         /// </summary>
-        public string GetDrawingPath(int num)
+        public string GetDrawingPath(int index)
         {
-            if (num < 0 || num >= Count)
+            if (index < 0 || index >= Count)
             {
                 return null;
             }
-            return Path.Combine(ProjectPath, DataCollection[num].DrawingName);
+            return Path.Combine(ProjectPath, DataCollection[index].DrawingName);
         }
 
         /// <summary>
         /// 音声データのパスを返すメソッド
         /// </summary>
-        public string GetAudioPath(int num)
+        public string GetAudioPath(int index)
         {
-            if (num < 0 || num >= Count)
+            if (index < 0 || index >= Count)
             {
                 return null;
             }
-            return Path.Combine(ProjectPath, DataCollection[num].AudioName);
+            return Path.Combine(ProjectPath, DataCollection[index].AudioName);
         }
 
         /// <summary>
