@@ -217,7 +217,7 @@ namespace VelmeRa
             if (points.Length < this.LinearPoints)
                 return;
 
-            var drawingPoints = points.Select(po => new PointF((float)po.X, (float)po.Y)).ToArray();
+            var drawingPoints = points.Select(point => new PointF((float)point.X, (float)point.Y)).ToArray();
             DrawFreeCurve(drawingPoints, System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B), thickness);
         }
 
@@ -288,7 +288,7 @@ namespace VelmeRa
             if (points.Length < this.LinearPoints)
                 return;
 
-            var drawingPoints = points.Select(po => new PointF((float)po.X, (float)po.Y)).ToArray();
+            var drawingPoints = points.Select(point => new PointF((float)point.X, (float)point.Y)).ToArray();
             DrawFreeMarkerCurve(drawingPoints, System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B), thickness);
         }
 
