@@ -85,7 +85,7 @@ namespace GartaNix.Models
         public int dataChankSize;
 
         /// <summary>
-        /// 再生時間[秒]
+        /// 再生時間[ミリ秒]
         /// </summary>
         public int PlayTimeMs;
     }
