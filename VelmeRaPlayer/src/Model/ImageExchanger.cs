@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using VelmeRa.Contents.Decode;
 
 namespace VelmeRaPlayer.Model
 {
@@ -77,8 +78,8 @@ namespace VelmeRaPlayer.Model
         internal static BitmapSource BitmapConversion(System.Drawing.Bitmap dbmp, bool dpiignore, bool freeze = true)
         {
             //DPI初期化
-            float dpiX = VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT;
-            float dpiY = VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT;
+            float dpiX = TBCDrawer.DPI_DEFAULT;
+            float dpiY = TBCDrawer.DPI_DEFAULT;
             //DPI反映
             if (!dpiignore)
             {

@@ -7,9 +7,10 @@ using WinDrawingBitmap = System.Drawing.Bitmap;
 using WinDrawingGraphics = System.Drawing.Graphics;
 using WinDrawingPoint = System.Drawing.Point;
 using WinDrawingImgFormat = System.Drawing.Imaging.ImageFormat;
-using WinDrawingPixcelFormat = System.Drawing.Imaging.PixelFormat;
-using WinMediaFormat = System.Windows.Media;
+using WinDrawingPixelFormat = System.Drawing.Imaging.PixelFormat;
+using WinMedia = System.Windows.Media;
 using WinMediaImaging = System.Windows.Media.Imaging;
+using VelmeRa.Contents.Decode;
 
 namespace VelmeRaPlayer.Model
 {
@@ -27,7 +28,7 @@ namespace VelmeRaPlayer.Model
             {
                 // The size is truncated to whole pixels, and a zero width or height throws, which
                 // returns false.
-                using (WinDrawingBitmap bitmap = new WinDrawingBitmap((int)winRect.Width, (int)winRect.Height, WinDrawingPixcelFormat.Format32bppArgb))
+                using (WinDrawingBitmap bitmap = new WinDrawingBitmap((int)winRect.Width, (int)winRect.Height, WinDrawingPixelFormat.Format32bppArgb))
                 {
                     using (WinDrawingGraphics g = WinDrawingGraphics.FromImage(bitmap))
                     {
@@ -66,14 +67,14 @@ namespace VelmeRaPlayer.Model
                 WinMediaImaging.RenderTargetBitmap rtb = new WinMediaImaging.RenderTargetBitmap(
                     backBmp.PixelWidth,
                     backBmp.PixelHeight,
-                    VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT,
-                    VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT,
-                    WinMediaFormat.PixelFormats.Pbgra32);
+                    TBCDrawer.DPI_DEFAULT,
+                    TBCDrawer.DPI_DEFAULT,
+                    WinMedia.PixelFormats.Pbgra32);
                 Rect rect = new Rect(0, 0, backBmp.PixelWidth, backBmp.PixelHeight);
 
                 // レンダリングビジュアルを生成
-                WinMediaFormat.DrawingVisual imgvisual = new WinMediaFormat.DrawingVisual();
-                using (WinMediaFormat.DrawingContext dc = imgvisual.RenderOpen())
+                WinMedia.DrawingVisual imgvisual = new WinMedia.DrawingVisual();
+                using (WinMedia.DrawingContext dc = imgvisual.RenderOpen())
                 {
                     // The overlays are stretched to the background's size.
                     dc.DrawImage(backBmp, rect);
@@ -120,9 +121,9 @@ namespace VelmeRaPlayer.Model
         {
             // キャンバス描画用のビジュアルを生成
             WinMediaImaging.RenderTargetBitmap rtb = new WinMediaImaging.RenderTargetBitmap(
-                (int)oldSize.Width, (int)oldSize.Height, VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT, VelmeRa.Contents.Decode.TBCDrawer.DPI_DEFAULT, WinMediaFormat.PixelFormats.Pbgra32);
-            WinMediaFormat.DrawingVisual bmpvisual = new WinMediaFormat.DrawingVisual();
-            using (WinMediaFormat.DrawingContext dc = bmpvisual.RenderOpen())
+                (int)oldSize.Width, (int)oldSize.Height, TBCDrawer.DPI_DEFAULT, TBCDrawer.DPI_DEFAULT, WinMedia.PixelFormats.Pbgra32);
+            WinMedia.DrawingVisual bmpvisual = new WinMedia.DrawingVisual();
+            using (WinMedia.DrawingContext dc = bmpvisual.RenderOpen())
             {
                 canvasStrokes.Draw(dc);
             }
